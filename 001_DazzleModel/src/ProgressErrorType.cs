@@ -1,0 +1,12 @@
+namespace Dazzle.Model
+{
+    /// <summary>
+    /// Temporary errors can be retried; Permanent ones cannot.
+    /// </summary>
+    public enum ProgressErrorType
+    {
+        None = 0,
+        Temporary = 10,
+        Permanent = 20
+    }
+}
