@@ -4,9 +4,9 @@ namespace Dazzle.Model
     {
         public static bool IsStateOutOfSync(this IResource resource)
         {
-            // Out of sync whenever SyncLogic finds any action other than NoAction for the local
+            // Out of sync whenever SyncLogic finds any action other than NoChange for the local
             // and server states.
-            return SyncLogic.ResolveRequiredSync(resource.State, resource.ServerState) != SyncAction.NoAction;
+            return SyncLogic.ResolveRequiredSync(resource.State, resource.ServerState) != SyncAction.NoChange;
         }
     }
 
@@ -125,7 +125,7 @@ namespace Dazzle.Model
     {
         /// <summary>
         /// AddToHost and RemoveFromHost are local changes and the two helpers never overlap;
-        /// NoAction is neither.
+        /// NoChange is neither.
         /// </summary>
         public static bool IsServerChange(this SyncAction action)
         {

@@ -22,6 +22,7 @@ namespace Dazzle.Model
         /// Still subscribed until the server finishes the unsubscribe.
         /// </summary>
         SubscribedPendingUnsubscribe,
-        PendingUnsubscribe
+        PendingUnsubscribe,
+        Unknown
     }
 }

@@ -28,6 +28,7 @@ namespace Dazzle.Model
         RequestCancel = 256,   // User doesn't want this resource, but subscription process maintains an in-memory copy until the resource is officially removed from the server feed
         Impossible = 512,   // Can't subscribe until the admin fixes an error
         Removing = 1024,
+        RequestUpdate = 2048,
     }        
 
     /// <summary>

@@ -41,6 +41,7 @@ namespace Dazzle.Model
         UnSubscribe,    // Directed at a specific server if user, or a specific provider if admin
 
         Logoff,
+        LogoffTimer,
     }
     
 }

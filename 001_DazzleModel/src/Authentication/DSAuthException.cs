@@ -4,7 +4,7 @@ namespace Dazzle.Model.Authentication
 
     using System;
 
-    using Citrix.DeliveryServices.Clients.AuthManager;
+    using Obrotro.DeliveryServices.Clients.AuthManager;
 
     #endregion
 

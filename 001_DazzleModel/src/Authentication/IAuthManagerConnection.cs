@@ -1,5 +1,5 @@
 using System;
-using Citrix.DeliveryServices.Clients.AuthManager;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 
 namespace Dazzle.Model.Authentication
 {

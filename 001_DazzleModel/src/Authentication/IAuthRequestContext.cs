@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Citrix.DeliveryServices.Clients.AuthManager;
+using Obrotro.DeliveryServices.Clients.AuthManager;
 
 namespace Dazzle.Model.Authentication
 {

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using Dazzle.Model;
+using ReceiverLaunchParametersDto;
+using Dto = ReceiverLaunchParametersDto.ReceiverLaunchParametersDto;
+
+namespace Examples
+{
+    /// <summary>
+    /// One short example per part: Examples.exe &lt;name&gt; [args].
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "model": Model(); return 0;
+                case "dto": DtoExample(); return 0;
+                default:
+                    Console.WriteLine("usage: Examples.exe model|dto");
+                    return 1;
+            }
+        }
+
+        static void Model()
+        {
+            var resource = new AppResource { RID = "notepad", State = SubscriptionState.LogicallyGot };
+            resource.ServerState = ServerSubscriptionState.NotSubscribed;
+            Console.WriteLine("local {0}, server {1}: sync {2}, out of sync {3}",
+                resource.State, resource.ServerState,
+                SyncLogic.ResolveRequiredSync(resource.State, resource.ServerState), resource.IsStateOutOfSync());
+
+            resource.MarkRequestedUnsubscription();
+            Console.WriteLine("after unsubscribe request: {0}, transition {1}, can unsubscribe {2}, sync {3}",
+                resource.State, resource.State.IsATranssitionState(), resource.State.CanUnsubscribe(),
+                SyncLogic.ResolveRequiredSync(resource.State, resource.ServerState));
+
+            resource.State = TestSubscriptionState.SubscribedAndUpdateSelected;
+            Console.WriteLine("{0}: ready to update {1}, installed and no update {2}",
+                resource.State, resource.State.ReadyToUpdate(), resource.State.InstalledAndNoUpdate());
+
+            foreach (ServerSubscriptionState s in new[] { ServerSubscriptionState.Pending, ServerSubscriptionState.Subscribed, ServerSubscriptionState.Revoked })
+            {
+                Console.WriteLine("server {0}: subscribed or pending {1}, launchable {2}, subscribable {3}, unsubscribable {4}",
+                    s, s.IsSubscribedOrPending(), s.IsLaunchable(), s.IsSubscribable(), s.IsUnsubscribable());
+            }
+
+            Console.WriteLine("playlists: {0}", string.Join(", ",
+                SyncLogic.ResolvePlaylists(new[] { "a", "b", "c" }, new[] { "b", "d", "e" }, new[] { "c", "e" })));
+        }
+
+        static void DtoExample()
+        {
+            var dto = new Dto
+            {
+                DeviceId = "device-1",
+                ClientName = "desk42",
+                AudioType = AudioTypeDto.Medium,
+                ColorDepth = ColorDepthTypeDto.Colors256,
+                Display = DisplayTypeDto.Absolute,
+                DisplayAbsolute = new Size2DDto { Width = 1024, Height = 768 },
+                ClientPrinter = true,
+            };
+            var serializer = new XmlSerializer(typeof(Dto));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, dto);
+            Console.WriteLine(writer);
+
+            var back = (Dto)serializer.Deserialize(new StringReader(writer.ToString()));
+            Console.WriteLine("read back: device {0}, audio {1}, colour depth {2}, display {3} {4}x{5}, printer {6}, title {7}",
+                back.DeviceId, back.AudioType, back.ColorDepth, back.Display,
+                back.DisplayAbsolute.Width, back.DisplayAbsolute.Height, back.ClientPrinter, back.Title ?? "(not set)");
+        }
+    }
+}
