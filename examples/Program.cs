@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using Config;
 using Dazzle.Model;
+using SSOnChecker;
 using ReceiverLaunchParametersDto;
 using Dto = ReceiverLaunchParametersDto.ReceiverLaunchParametersDto;
 
@@ -18,8 +20,9 @@ namespace Examples
             {
                 case "model": Model(); return 0;
                 case "dto": DtoExample(); return 0;
+                case "sson": Sson(); return 0;
                 default:
-                    Console.WriteLine("usage: Examples.exe model|dto");
+                    Console.WriteLine("usage: Examples.exe model|dto|sson");
                     return 1;
             }
         }
@@ -49,6 +52,19 @@ namespace Examples
 
             Console.WriteLine("playlists: {0}", string.Join(", ",
                 SyncLogic.ResolvePlaylists(new[] { "a", "b", "c" }, new[] { "b", "d", "e" }, new[] { "c", "e" })));
+        }
+
+        /// <summary>
+        /// The diagnostics tool's part: list the plug-in's tests and run each.
+        /// </summary>
+        static void Sson()
+        {
+            IChecker checker = new SSOnCheckerPlugin();
+            foreach (TestInfo test in checker.GetTestsInfo())
+            {
+                TestResult result = checker.RunTest(test.Name);
+                Console.WriteLine("[{0}] {1}: {2}: {3}", test.Suite, test.Name, result.Code, result.Message);
+            }
         }
 
         static void DtoExample()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Citrix.DeliveryServices.ClientAuth;
+using Obrotro.DeliveryServices.ClientAuth;
 using SSOnChecker.Http;
 
 namespace SSOnChecker
@@ -86,7 +86,7 @@ namespace SSOnChecker
                     case System.Net.HttpStatusCode.Unauthorized:
                         // nice, this is the right response code, auth is required. Now we need to discover what it supports
                         var authChallenge = Utils.GetValueOrDefault(response.Headers, "WWW-Authenticate");
-                        if (!CitrixAuthChallenge.IsCitrixAuthChallenge(authChallenge))
+                        if (!ObrotroAuthChallenge.IsObrotroAuthChallenge(authChallenge))
                         {
                             throw new CheckerException("Citrix auth challenge not found. Store misconfigured?");
                         }
@@ -109,7 +109,7 @@ namespace SSOnChecker
 
         private HttpResponse HandleAuthChallenge(string authHeader, Uri url)
         {
-            var challenge = CitrixAuthChallenge.Parse(authHeader, url);
+            var challenge = ObrotroAuthChallenge.Parse(authHeader, url);
             IHttpRequest authRequest = Dependencies.Http.BuildRequest();
             authRequest.Method = "POST";
             // Only the first advertised location is used.
