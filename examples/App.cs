@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Xml;
 using Dazzle.Model;
 
@@ -104,8 +105,13 @@ namespace Examples
     /// <summary>
     /// The app's part: a store provider the user has added.
     /// </summary>
-    public class AppProvider : IProvider
+    public class AppProvider : IProvider, IRADProvider
     {
+        /// <summary>
+        /// The .profile of each offline app's package, by RID; GetRadFile names it.
+        /// </summary>
+        public readonly Dictionary<string, string> Packages = new Dictionary<string, string>();
+
         public AppProvider(string friendlyName, string configUrl)
         {
             FriendlyName = friendlyName;
@@ -119,6 +125,115 @@ namespace Examples
         public UserInfo GetUserInfo(bool allowCredUi)
         {
             return User;
+        }
+
+        public string GetRadFile(string privateid, bool allowCredUi)
+        {
+            string profile;
+            if (!Packages.TryGetValue(privateid, out profile))
+            {
+                return null;
+            }
+            return "[Application]\r\nBrowserName=" + privateid + "\r\nFriendlyName=" + privateid +
+                "\r\nInitialApp=" + privateid + "\r\nFarm=" + FriendlyName + "\r\nPackageLocation=" + profile + "\r\n";
+        }
+
+        public string GetRadFile(IResource r, bool allowCredUi)
+        {
+            return GetRadFile(r.RID, allowCredUi);
+        }
+    }
+}
+
+namespace Examples
+{
+    /// <summary>
+    /// The app's part: its global state with its providers and resources.
+    /// </summary>
+    public class AppState : IGlobalState
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public ObservableCollection<IProvider> Providers { get; } = new ObservableCollection<IProvider>();
+        public ObservableCollection<IResource> Resources { get; } = new ObservableCollection<IResource>();
+        public bool DownloadPaused { get; set; }
+        public bool HasDownloads { get; set; }
+        public RefreshInProgress IsRefreshInProgress { get; set; }
+        public bool Busy { get; set; }
+        public bool Initializing { get; set; }
+        public bool SecondaryDialogOpen { get; set; }
+        public UIState CurrentUiState { get; set; }
+        public IDispatcher Dispatcher { get { return CurrentDispatcherWrapper.Instance; } }
+        public string InitialSearch { get; set; }
+        public bool StartInStore { get; set; }
+        public bool AllowUIPrompts { get; set; }
+        public IList<IResource> InformedUpdates { get; } = new List<IResource>();
+        public IList<IResource> InformedApprovals { get; } = new List<IResource>();
+        public IList<IResource> InformedDenied { get; } = new List<IResource>();
+        public IList<IResource> InformedDeletedOrRevoked { get; } = new List<IResource>();
+        public bool HasPrimaryAccount { get; set; }
+        public bool IsPrimaryAccountLoggedOn { get; set; }
+        public bool IsAtLeastOneAccountLoggedOn { get; set; }
+        public string PrimaryStoreName { get; set; }
+        public string LoggedOnUser { get; set; }
+        public IPassthroughClientHelper PassthroughHelper { get; set; }
+        public IProvider CurrentProvider { get; set; }
+        public bool EditStoreDialogClosed { get; set; }
+
+        IProgressInfo globalProgress = NullProgressInfo.Singleton;
+
+        public IProgressInfo GlobalProgress
+        {
+            get { return globalProgress; }
+            set
+            {
+                globalProgress = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("GlobalProgress"));
+            }
+        }
+
+        public IProvider GetProviderById(string pid)
+        {
+            return Providers.FirstOrDefault(p => p.FriendlyName == pid);
+        }
+
+        public IResource GetResourceById(string rid)
+        {
+            return Resources.FirstOrDefault(r => r.RID == rid);
+        }
+
+        public IList<IResource> GetResourcesSubscribedButRemovedFromProvider()
+        {
+            return Resources.Where(r => r.State.IsLogicallySubscribedAndRemovedFromProvider()).ToList();
+        }
+
+        public IList<IResource> GetResourcesWithUpdatesAvailable()
+        {
+            return Resources.Where(r => r.State.UpdateAvailable()).ToList();
+        }
+
+        public IEnumerable<IResource> GetSyncableResourcesExceptRevoked()
+        {
+            return Resources.Where(r => r.ServerState != ServerSubscriptionState.Revoked).ToList();
+        }
+
+        public IList<IResource> GetApprovedResources()
+        {
+            return Resources.Where(r => r.ServerState.IsApproved()).ToList();
+        }
+
+        public IList<IResource> GetDeniedResources()
+        {
+            return Resources.Where(r => r.ServerState == ServerSubscriptionState.Denied).ToList();
+        }
+
+        public IList<IResource> GetRevokedResources()
+        {
+            return Resources.Where(r => r.ServerState == ServerSubscriptionState.Revoked).ToList();
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using Dazzle.Streaming;
+using Microsoft.Win32;
 using System.Xml.Serialization;
 using Config;
 using Dazzle.Model;
@@ -21,8 +25,9 @@ namespace Examples
                 case "model": Model(); return 0;
                 case "dto": DtoExample(); return 0;
                 case "sson": Sson(); return 0;
+                case "streaming" when args.Length > 1: return Streaming(args[1]);
                 default:
-                    Console.WriteLine("usage: Examples.exe model|dto|sson");
+                    Console.WriteLine("usage: Examples.exe model|dto|sson|streaming <package folder>");
                     return 1;
             }
         }
@@ -52,6 +57,64 @@ namespace Examples
 
             Console.WriteLine("playlists: {0}", string.Join(", ",
                 SyncLogic.ResolvePlaylists(new[] { "a", "b", "c" }, new[] { "b", "d", "e" }, new[] { "c", "e" })));
+        }
+
+        /// <summary>
+        /// The app's part: a state holding one offline app, subscribed with its update selected,
+        /// whose store's .rad file names the package's .profile. The downloader deploys it.
+        /// </summary>
+        static int Streaming(string packageFolder)
+        {
+            string profile = Directory.GetFiles(packageFolder, "*.profile").First();
+            var provider = new AppProvider("Store", "http://127.0.0.1/Store/");
+            var resource = new AppResource
+            {
+                RID = "Store@@SamplePackage",
+                FriendlyName = "Sample package",
+                Provider = provider,
+                ServerState = ServerSubscriptionState.Subscribed,
+                State = TestSubscriptionState.SubscribedAndUpdateSelected,
+            };
+            resource.LocalRegistryKey = resource.RID;
+            provider.Packages[resource.RID] = Path.GetFullPath(profile);
+            MarkOffline(resource);
+            var state = new AppState();
+            state.Providers.Add(provider);
+            state.Resources.Add(resource);
+
+            IPackageDownloader downloader = RadeDeployDownloader.Instance;
+            downloader.Register(state);
+            double shown = -1;
+            for (int i = 0; i < 600 && resource.State.ReadyToUpdate() && !resource.Progress.ErrorType.IsError(); i++)
+            {
+                if (state.GlobalProgress.Percentage != shown)
+                {
+                    shown = state.GlobalProgress.Percentage;
+                    Console.WriteLine("downloading: {0:0}%", shown);
+                }
+                Thread.Sleep(100);
+            }
+            string folder, initialApp, friendlyName;
+            RadeUtils.GetOfflineAppData(resource.RID, out folder, out initialApp, out friendlyName);
+            PackageStatus status = downloader.GetPackageStatusForLaunch(resource);
+            Console.WriteLine("deployed: {0}%, package status {1}, error {2}, state {3}",
+                status == PackageStatus.GotLocalPackage ? 100 : shown, status, resource.Progress.ErrorType, resource.State);
+            Console.WriteLine("local profile: {0}", folder);
+
+            downloader.Refresh(RefreshMode.Network, true, null);
+            Console.WriteLine("after refresh: state {0}, update available {1}", resource.State, resource.State.UpdateAvailable());
+            return status == PackageStatus.GotLocalPackage ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The app marks an app as offline in that app's own registry key.
+        /// </summary>
+        public static void MarkOffline(IResource resource)
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Obrotro\Dazzle\Apps\" + resource.LocalRegistryKey))
+            {
+                key.SetValue("RadeDeployApp", 1);
+            }
         }
 
         /// <summary>

@@ -10,6 +10,8 @@ namespace Dazzle.Model
         Install = 20,
         Uninstall = 30,
         Update = 40,
-        Download = 50
+        Download = 50,
+        InitialDownload = 60,
+        UpdateDownload = 70
     }
 }

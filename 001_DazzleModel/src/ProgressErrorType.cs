@@ -7,6 +7,10 @@ namespace Dazzle.Model
     {
         None = 0,
         Temporary = 10,
-        Permanent = 20
+        Permanent = 20,
+        DiskErrorUnknown = 30,
+        NetworkError = 40,
+        PackageMissingOrUnableToDeploy = 50,
+        SiteMisconfiguration = 60
     }
 }

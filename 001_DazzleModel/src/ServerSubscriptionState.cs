@@ -23,6 +23,7 @@ namespace Dazzle.Model
         /// </summary>
         SubscribedPendingUnsubscribe,
         PendingUnsubscribe,
-        Unknown
+        Unknown,
+        NotEntitled
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Net;
 using System.Xml;
 
 namespace Dazzle
@@ -15,6 +17,23 @@ namespace Dazzle
             XmlElement child = parent.OwnerDocument.CreateElement(name);
             parent.AppendChild(child);
             return child;
+        }
+
+        /// <summary>
+        /// Replaces each %NAME% with the value of that environment variable; null stays null.
+        /// </summary>
+        public static string ExpandEnvironmentVariables(string text)
+        {
+            return text == null ? null : Environment.ExpandEnvironmentVariables(text);
+        }
+
+        /// <summary>
+        /// Names the client in the request's User-Agent; isAuthenticated tells a request made on
+        /// behalf of a signed-in user.
+        /// </summary>
+        public static void UpdateUserAgent(HttpWebRequest request, bool isAuthenticated)
+        {
+            request.UserAgent = "Dazzle/" + typeof(Utils).Assembly.GetName().Version + (isAuthenticated ? " (authenticated)" : "");
         }
     }
 }

@@ -119,22 +119,22 @@ namespace Dazzle.Streaming
             if (RadeUtils.IsOfflineRadeApp(resource))
             {
                 PackageStatus ps = GetPackageStatusForLaunch(resource.RID);
-                // The order matters. A stale InProgress is first turned into NotInstalled, and
-                // that in turn becomes InstallationFailed when the resource carries an error.
-                if (ps == PackageStatus.InProgress && !(resource.Progress.InProgress))
+                // The order matters. A stale Pending is first turned into NoLocalPackage, and
+                // that in turn becomes Error when the resource carries an error.
+                if (ps == PackageStatus.Pending && !(resource.Progress.InProgress))
                 {
                     // Still shows progress after progress is complete
-                    ps = PackageStatus.NotInstalled;
+                    ps = PackageStatus.NoLocalPackage;
                 }
-                if (ps == PackageStatus.NotInstalled && resource.Progress.ErrorType != ProgressErrorType.None)
+                if (ps == PackageStatus.NoLocalPackage && resource.Progress.ErrorType != ProgressErrorType.None)
                 {
-                    ps = PackageStatus.InstallationFailed;
+                    ps = PackageStatus.Error;
                 }
                 return ps;
             }
             else
             {
-                return PackageStatus.NonRade;
+                return PackageStatus.NotApplicable;
             }
         }
 
@@ -144,9 +144,9 @@ namespace Dazzle.Streaming
         /// <returns>A package status</returns>
         public PackageStatus GetPackageStatusForLaunch(string RID)
         {
-            // Without the library, the result is InstallationFailed, never NotInstalled. Only
+            // Without the library, the result is Error, never NoLocalPackage. Only
             // exactly 100 percent counts as installed, and a missing or null dictionary gives
-            // NotInstalled.
+            // NoLocalPackage.
             if (RadePnaDLL.IsInstalled)
             {
                 // Can only check package status if Rade.dll was installed. If it wasn't installed, we do a normal launch
@@ -157,20 +157,20 @@ namespace Dazzle.Streaming
                 {
                     // The app has been found among the installed packages
                     if (appDictionary[rid].Percentage == 100)
-                        return PackageStatus.Installed;
+                        return PackageStatus.GotLocalPackage;
                     else
-                        return PackageStatus.InProgress;
+                        return PackageStatus.Pending;
                 }
                 else
                 {
                     // The app is not present among installed offline applications
-                    return PackageStatus.NotInstalled;
+                    return PackageStatus.NoLocalPackage;
                 }
             }
             else
             {
                 // Rade wasn't installed - do normal launch
-                return PackageStatus.InstallationFailed;
+                return PackageStatus.Error;
             }
         }
 
@@ -252,13 +252,13 @@ namespace Dazzle.Streaming
                                     // refresh, or on the first refresh-if-not-recent. The test on
                                     // the next line is the exact complement and skips everything
                                     // else for installed apps.
-                                    if (mode == RefreshMode.PerformGlobalRefresh
-                                        || (mode == RefreshMode.PerformRefreshIfNotRecent && !triedToRefreshAtLeastOnce))
+                                    if (mode == RefreshMode.Network
+                                        || (mode == RefreshMode.NetworkIfNeverDone && !triedToRefreshAtLeastOnce))
                                     {
                                         RefreshLicenseIfNecessary(progress.Resource, foreground);
                                     }
-                                    if (mode != RefreshMode.PerformGlobalRefresh
-                                        && (mode != RefreshMode.PerformRefreshIfNotRecent || triedToRefreshAtLeastOnce))
+                                    if (mode != RefreshMode.Network
+                                        && (mode != RefreshMode.NetworkIfNeverDone || triedToRefreshAtLeastOnce))
                                     {
                                         continue;
                                     }
@@ -274,17 +274,17 @@ namespace Dazzle.Streaming
                                     else
                                     {
                                         Tracer.Rade.Trace("no update available");
-                                        progress.Resource.ClearFlag(SubscriptionState.UpdateAvailable_TIMEOUT);
+                                        progress.Resource.ClearFlag(SubscriptionState.UpdateAvailable);
                                     }
 
                                     continue;
                                 }
                                 // Resources that are not locally installed but carry the update
-                                // flag get UpdateAvailable_TIMEOUT cleared, and nothing else
+                                // flag get UpdateAvailable cleared, and nothing else
                                 // happens to them.
                                 if (progress.Resource.State.UpdateAvailable())
                                 {
-                                    progress.Resource.ClearFlag(SubscriptionState.UpdateAvailable_TIMEOUT);
+                                    progress.Resource.ClearFlag(SubscriptionState.UpdateAvailable);
                                     continue;
                                 }
                                 Tracer.Rade.Trace("not subscribed -> ignore");
@@ -326,7 +326,7 @@ namespace Dazzle.Streaming
                 if (r.State.ReadyToUpdate() && RadeUtils.IsOfflineRadeApp(r) && r.ServerState != ServerSubscriptionState.NotEntitled)
                 {
                     ClearNetworkLoginFailure();
-                    // When the registry says deployment already completed, an Unsubscribe job is
+                    // When the registry says deployment already completed, an UpdateDownload job is
                     // started. DeployApp then reads a target version for it.
                     if (Installer.GetRadeDeployComplete_ByReg(r.LocalRegistryKey))
                     {
@@ -334,12 +334,12 @@ namespace Dazzle.Streaming
                         // changes do not start a second deployment.
                         if (progress == null)
                         {
-                            r.Progress = AddJob(r, JobType.Unsubscribe, IsMainWindowOpen());
+                            r.Progress = AddJob(r, JobType.UpdateDownload, IsMainWindowOpen());
                             _hasWork = true;
                         }
-                        else if (progress.Job != JobType.Unsubscribe)
+                        else if (progress.Job != JobType.UpdateDownload)
                         {
-                            BeginDeployApp(progress, JobType.Unsubscribe, IsMainWindowOpen());
+                            BeginDeployApp(progress, JobType.UpdateDownload, IsMainWindowOpen());
                             _hasWork = true;
 
                         }
@@ -348,12 +348,12 @@ namespace Dazzle.Streaming
                     {
                         if (progress == null)
                         {
-                            r.Progress = AddJob(r, JobType.Subscribe, IsMainWindowOpen());
+                            r.Progress = AddJob(r, JobType.InitialDownload, IsMainWindowOpen());
                             _hasWork = true;
                         }
-                        else if (progress.Job != JobType.Subscribe)
+                        else if (progress.Job != JobType.InitialDownload)
                         {
-                            BeginDeployApp(progress, JobType.Subscribe, IsMainWindowOpen());
+                            BeginDeployApp(progress, JobType.InitialDownload, IsMainWindowOpen());
                             _hasWork = true;
                         }
                     }
@@ -363,7 +363,7 @@ namespace Dazzle.Streaming
                     if (progress != null)
                     {
                         // The progress object stays in the job list; only its job is cleared.
-                        progress.Job = JobType.NoJob;
+                        progress.Job = JobType.None;
                     }
                 }
                 else if (r.State.LocallyInstalledAndEnabled() && RadeUtils.IsOfflineRadeApp(r))
@@ -371,7 +371,7 @@ namespace Dazzle.Streaming
                     if (progress == null)
                     {
                         // hook up Rade progress display  
-                        progress = AddJob(r, JobType.NoJob, IsMainWindowOpen());
+                        progress = AddJob(r, JobType.None, IsMainWindowOpen());
 
                         r.Progress = progress;
 
@@ -382,16 +382,16 @@ namespace Dazzle.Streaming
                         // redeploys the package.
                         if (progress.ErrorType != ProgressErrorType.None)
                         {
-                            progress.Job = JobType.Subscribe;
+                            progress.Job = JobType.InitialDownload;
                         }
                         _hasWork = true;
                     }
                     // Check the status of the package, as it might have changed
                     switch (GetPackageStatusForLaunch(r))
                     {
-                        case PackageStatus.NonRade:
+                        case PackageStatus.NotApplicable:
                             break;
-                        case PackageStatus.InstallationFailed:
+                        case PackageStatus.Error:
                             // An existing error is kept; this sets the generic error only when
                             // none is recorded.
                             if (!(r.Progress is RadeProgress)) break;
@@ -399,9 +399,9 @@ namespace Dazzle.Streaming
                             if (radeProgress.ErrorType != ProgressErrorType.None) break;
                             radeProgress.ErrorType = ProgressErrorType.PackageMissingOrUnableToDeploy;
                             break;
-                        case PackageStatus.InProgress:
+                        case PackageStatus.Pending:
                             break;
-                        case PackageStatus.NotInstalled:
+                        case PackageStatus.NoLocalPackage:
                             // A package missing from the offline store while the app is installed
                             // is flagged as an update.
                             r.SetFlag(SubscriptionState.UpdateAvailable);
@@ -603,12 +603,12 @@ namespace Dazzle.Streaming
         {
             string srid = resource.RID;
             Tracer.Rade.Trace("AddJob rid={0} type={1}", resource.RID, type);
-            // The job is listed before deployment starts, so UpdateJobs sees it. A NoJob type only
+            // The job is listed before deployment starts, so UpdateJobs sees it. A None type only
             // registers progress.
             RadeProgress p = new RadeProgress(resource, this);
             lock (_subscribedOfflineRadeApps)
                 _subscribedOfflineRadeApps.Add(p);
-            if (type == JobType.Unsubscribe || type == JobType.Subscribe)
+            if (type == JobType.UpdateDownload || type == JobType.InitialDownload)
             {
                 BeginDeployApp(p, type, isForeground);
             }
@@ -780,7 +780,7 @@ namespace Dazzle.Streaming
                 Installer.ClearRadeDeployAppFlag_ByReg(resource.LocalRegistryKey);
                 resource.SupportsOfflineUse = false;
 
-                resource.ClearFlag(SubscriptionState.UpdateAvailable_TIMEOUT);
+                resource.ClearFlag(SubscriptionState.UpdateAvailable);
 
                 lock (_subscribedOfflineRadeApps)
                 {
@@ -852,7 +852,7 @@ namespace Dazzle.Streaming
                         }
                     }
 
-                    if (job.Job == JobType.Unsubscribe)
+                    if (job.Job == JobType.UpdateDownload)
                     {
                         // A target version of -1 means the remote version could not be read, and
                         // the deployment is aborted.

@@ -7,7 +7,6 @@ using Dazzle.Install.Env;
 using System.Diagnostics;
 using System.Net;
 using Dazzle.DB;
-using Dazzle.Feeds;
 using Dazzle.Model;
 
 
@@ -478,9 +477,9 @@ namespace Dazzle.Streaming {
                     // Add throws on a duplicate RID. The exception skips RadePNA_OfflineAppsFree,
                     // and GetOfflineAppData turns it into null.
                     list.Add(d.Rid, d);
-                    // The native array is walked by the managed size of one struct. ToInt32
-                    // assumes the pointer fits in 32 bits.
-                    cur = new IntPtr(cur.ToInt32() + Marshal.SizeOf(typeof(RadePnaDLL.RADE_OFFLINE_APP)));
+                    // The native array is walked by the managed size of one struct. ToInt64
+                    // keeps the whole pointer in a 64-bit process.
+                    cur = new IntPtr(cur.ToInt64() + Marshal.SizeOf(typeof(RadePnaDLL.RADE_OFFLINE_APP)));
                 }
                 // The native list is freed only after every string has been copied into managed
                 // objects.

@@ -37,7 +37,7 @@ namespace Dazzle.Streaming
 						// We know there's a better way to do this but this code is called so infrequently
 						// we don't mind the extra overhead - plus it makes our service more resilliant in cases
 						// where RadePNA.dll gets unloaded
-						if (LoadLibrary(Utils.ExpandEnvironmentVariables(Config.CitrixRadePnaDll)) == IntPtr.Zero)
+						if (LoadLibrary(Utils.ExpandEnvironmentVariables(Config.ObrotroRadePnaDll)) == IntPtr.Zero)
 						{
                             Tracer.Rade.Trace("Failed to load RadePNA.dll");
 						}

@@ -5,6 +5,7 @@ using Dazzle.DB;
 using Dazzle.Install.Env;
 using Dazzle.Model;
 using System.Diagnostics;
+using Pn = Dazzle.Model.pIProgressInfo;
 
 namespace Dazzle.Streaming
 {
@@ -39,7 +40,7 @@ namespace Dazzle.Streaming
 						Installer.SetDownloadError_ByReg(resource.LocalRegistryKey, null);
 
 						isComplete = true;
-						ResourceSubscriptionStateUtils.ClearFlag(resource, SubscriptionState.Downloaded | SubscriptionState.Upgraded);
+						ResourceSubscriptionStateUtils.ClearFlag(resource, SubscriptionState.UpdateAvailable | SubscriptionState.UpdateSelected);
 						Job = JobType.None;
 						CloseHandle();
 					}

@@ -1,0 +1,12 @@
+namespace Dazzle.DB
+{
+    /// <summary>
+    /// How much detail a trace line carries.
+    /// </summary>
+    public enum TraceKind
+    {
+        Info,
+        Verbose,
+        Debug,
+    }
+}
