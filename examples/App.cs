@@ -105,8 +105,14 @@ namespace Examples
     /// <summary>
     /// The app's part: a store provider the user has added.
     /// </summary>
-    public class AppProvider : IProvider, IRADProvider
+    public class AppProvider : IProvider, IRADProvider, IICAProvider
     {
+        /// <summary>
+        /// The ids of the apps the store publishes for ICA launch.
+        /// </summary>
+        public readonly List<string> Apps = new List<string>();
+        string launchParam;
+
         /// <summary>
         /// The .profile of each offline app's package, by RID; GetRadFile names it.
         /// </summary>
@@ -141,6 +147,27 @@ namespace Examples
         public string GetRadFile(IResource r, bool allowCredUi)
         {
             return GetRadFile(r.RID, allowCredUi);
+        }
+
+        /// <summary>
+        /// An ICA file for a published app, with the launch parameters last handed in; an app the
+        /// store doesn't publish is a CommsError with WasAppRemoved.
+        /// </summary>
+        public virtual string GetICAFile(string privateid, string retryKey, bool allowCredUi, out string url, bool isRequestForPreLaunch)
+        {
+            url = null;
+            if (!Apps.Contains(privateid))
+            {
+                throw new CommsError(this, "No such app: " + privateid) { WasAppRemoved = true };
+            }
+            return "[ApplicationServers]\r\n" + privateid + "=\r\n\r\n[" + privateid + "]\r\nInitialProgram=#" + privateid +
+                "\r\nPreLaunch=" + isRequestForPreLaunch + "\r\nLaunchParams=" + launchParam + "\r\n";
+        }
+
+        public bool SetLaunchParam(string strJasonLaunchParam)
+        {
+            launchParam = strJasonLaunchParam;
+            return true;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Tests
     /// </summary>
     public class StreamingTests : IDisposable
     {
-        static readonly string Root = Path.Combine(Path.GetTempPath(), "dazzle-streaming-tests-" + Guid.NewGuid().ToString("N"));
+        internal static readonly string Root = Path.Combine(Path.GetTempPath(), "dazzle-streaming-tests-" + Guid.NewGuid().ToString("N"));
         readonly List<string> rids = new List<string>();
 
         static StreamingTests()
@@ -39,7 +39,7 @@ namespace Tests
         /// <summary>
         /// A package folder holding a .profile of the given version and one more file.
         /// </summary>
-        static string MakePackage(string name, int version)
+        internal static string MakePackage(string name, int version)
         {
             string folder = Path.Combine(Root, "share", name);
             Directory.CreateDirectory(folder);
@@ -78,7 +78,7 @@ namespace Tests
             return resource;
         }
 
-        static void WaitFor(Func<bool> done, int seconds = 30)
+        internal static void WaitFor(Func<bool> done, int seconds = 30)
         {
             for (int i = 0; i < seconds * 10 && !done(); i++)
             {

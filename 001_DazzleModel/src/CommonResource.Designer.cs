@@ -47,6 +47,96 @@ namespace Dazzle {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The app could not be started..
+        /// </summary>
+        public static string CouldNotStartApp {
+            get {
+                return ResourceManager.GetString("CouldNotStartApp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Opening published content is turned off, so {0} was not opened..
+        /// </summary>
+        public static string DisabledPublishedContent {
+            get {
+                return ResourceManager.GetString("DisabledPublishedContent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} could not be reached. Check your network connection and try again..
+        /// </summary>
+        public static string FarmUnReachable {
+            get {
+                return ResourceManager.GetString("FarmUnReachable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} can't be started from this desktop session..
+        /// </summary>
+        public static string LaunchCurrentDesktop {
+            get {
+                return ResourceManager.GetString("LaunchCurrentDesktop", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The app could not be started..
+        /// </summary>
+        public static string LaunchFailed {
+            get {
+                return ResourceManager.GetString("LaunchFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} is no longer available..
+        /// </summary>
+        public static string LaunchFailedAppUnavailable {
+            get {
+                return ResourceManager.GetString("LaunchFailedAppUnavailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} is no longer available. Remove it from your apps?.
+        /// </summary>
+        public static string LaunchFailedAppUnavailableRemove {
+            get {
+                return ResourceManager.GetString("LaunchFailedAppUnavailableRemove", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The app could not be started because the server's certificate is not trusted..
+        /// </summary>
+        public static string LaunchFailedCertificate {
+            get {
+                return ResourceManager.GetString("LaunchFailedCertificate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The app could not be started because the launch request was not valid..
+        /// </summary>
+        public static string LaunchFailedInternalError {
+            get {
+                return ResourceManager.GetString("LaunchFailedInternalError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your access to this app has been withdrawn..
+        /// </summary>
+        public static string Launch_AppIsRevoked {
+            get {
+                return ResourceManager.GetString("Launch_AppIsRevoked", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Could not tell which version of Windows this is; offline apps can't be matched to it..
         /// </summary>
         public static string LogMsgFailedToDetermineOS {
@@ -88,6 +178,69 @@ namespace Dazzle {
         public static string LogMsgStreamingAppDeployFailure {
             get {
                 return ResourceManager.GetString("LogMsgStreamingAppDeployFailure", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Obrotro Receiver.
+        /// </summary>
+        public static string MessageBoxProvider_Show_Obrotro_Receiver {
+            get {
+                return ResourceManager.GetString("MessageBoxProvider_Show_Obrotro_Receiver", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Obrotro Receiver.
+        /// </summary>
+        public static string MessageBoxTitle {
+            get {
+                return ResourceManager.GetString("MessageBoxTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The software needed to start this app is not installed ({0})..
+        /// </summary>
+        public static string NoClientInstalled {
+            get {
+                return ResourceManager.GetString("NoClientInstalled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The app could not be started because no credentials were given..
+        /// </summary>
+        public static string NoCredentialsSupplied {
+            get {
+                return ResourceManager.GetString("NoCredentialsSupplied", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The app has not been downloaded yet. Try again when the download is complete..
+        /// </summary>
+        public static string NotDownloaded {
+            get {
+                return ResourceManager.GetString("NotDownloaded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You have reached the maximum number of sessions. Close one and try again..
+        /// </summary>
+        public static string SessionExceeded {
+            get {
+                return ResourceManager.GetString("SessionExceeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The store of this app could not be found..
+        /// </summary>
+        public static string StoreNotFound {
+            get {
+                return ResourceManager.GetString("StoreNotFound", resourceCulture);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Win32;
 
 namespace Dazzle
@@ -55,6 +56,90 @@ namespace Dazzle
         public static string ObrotroRadePnaDll
         {
             get { return Registry.GetValue(Key, "ObrotroRadePnaDll", null) as string ?? "radepna.dll"; }
+        }
+
+        /// <summary>
+        /// On the first launch of a file, offer the chooser when another program could open it.
+        /// </summary>
+        public static bool EnableFTACheckOnFirstUse
+        {
+            get { return ReadBool("EnableFTACheckOnFirstUse", true); }
+        }
+
+        /// <summary>
+        /// The placeholder file type associations (DazzleDefaultFTA) are in use.
+        /// </summary>
+        public static bool EnabledDefaultFTAs
+        {
+            get { return ReadBool("EnabledDefaultFTAs", false); }
+        }
+
+        /// <summary>
+        /// A launch this soon after the chooser was shown comes from the chooser (value in seconds).
+        /// </summary>
+        public static TimeSpan FTALoopPreventionTime
+        {
+            get { return TimeSpan.FromSeconds(ReadInt("FTALoopPreventionTime", 60)); }
+        }
+
+        public static bool AskToRemoveResourcesOnLaunch
+        {
+            get { return ReadBool("AskToRemoveResourcesOnLaunch", true); }
+        }
+
+        /// <summary>
+        /// Published content at http(s) addresses may be opened.
+        /// </summary>
+        public static bool PublishSafeContent
+        {
+            get { return ReadBool("PublishSafeContent", true); }
+        }
+
+        /// <summary>
+        /// Published content at any other address (files, shares) may be opened.
+        /// </summary>
+        public static bool PublishUnsafeContent
+        {
+            get { return ReadBool("PublishUnsafeContent", false); }
+        }
+
+        /// <summary>
+        /// The programs the launcher starts; environment variables in them are expanded.
+        /// </summary>
+        public static string IcaEngine
+        {
+            get { return ReadPath("IcaEngine", @"%ProgramFiles%\Obrotro\ICA Client\IcaEngine.exe"); }
+        }
+
+        public static string StreamingClient
+        {
+            get { return ReadPath("StreamingClient", @"%ProgramFiles%\Obrotro\Streaming Client\StreamingClient.exe"); }
+        }
+
+        public static string GoToMeeting
+        {
+            get { return ReadPath("GoToMeeting", @"%ProgramFiles%\GoToMeeting\GoToMeeting.exe"); }
+        }
+
+        public static string Browser
+        {
+            get { return ReadPath("Browser", @"%ProgramFiles%\Obrotro\Browser\Browser.exe"); }
+        }
+
+        /// <summary>
+        /// Traces which of the programs the launcher starts are there, before a launch needs them.
+        /// </summary>
+        public static void CheckForInstalledComponentsWhenNeeded()
+        {
+            foreach (string program in new[] { IcaEngine, StreamingClient, GoToMeeting, Browser })
+            {
+                System.Diagnostics.Trace.WriteLine(program + (File.Exists(program) ? " is installed" : " is missing"), "Config");
+            }
+        }
+
+        static string ReadPath(string name, string defaultValue)
+        {
+            return Environment.ExpandEnvironmentVariables(Registry.GetValue(Key, name, null) as string ?? defaultValue);
         }
 
         static int ReadInt(string name, int defaultValue)

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using System.Net;
 using System.Xml;
 
@@ -17,6 +20,69 @@ namespace Dazzle
             XmlElement child = parent.OwnerDocument.CreateElement(name);
             parent.AppendChild(child);
             return child;
+        }
+
+        /// <summary>
+        /// Splits a command line into its arguments, the inverse of ToArgList: white space separates
+        /// them, double quotes group, and a backslash before a quote keeps the quote.
+        /// </summary>
+        public static List<string> Tokenize(string commandLine)
+        {
+            var tokens = new List<string>();
+            var token = new StringBuilder();
+            bool inQuotes = false, inToken = false;
+            for (int i = 0; i < commandLine.Length; i++)
+            {
+                char c = commandLine[i];
+                if (c == '\\' && i + 1 < commandLine.Length && commandLine[i + 1] == '"')
+                {
+                    token.Append('"');
+                    inToken = true;
+                    i++;
+                }
+                else if (c == '"')
+                {
+                    inQuotes = !inQuotes;
+                    inToken = true;
+                }
+                else if (char.IsWhiteSpace(c) && !inQuotes)
+                {
+                    if (inToken)
+                    {
+                        tokens.Add(token.ToString());
+                        token.Clear();
+                        inToken = false;
+                    }
+                }
+                else
+                {
+                    token.Append(c);
+                    inToken = true;
+                }
+            }
+            if (inToken)
+            {
+                tokens.Add(token.ToString());
+            }
+            return tokens;
+        }
+
+        /// <summary>
+        /// Joins args from index start on into one command line; an argument that is empty or holds
+        /// white space or quotes is quoted, so Tokenize gives the arguments back.
+        /// </summary>
+        public static string ToArgList(IList<string> args, int start)
+        {
+            return string.Join(" ", args.Skip(start).Select(a =>
+                a.Length > 0 && !a.Any(c => char.IsWhiteSpace(c) || c == '"') ? a : "\"" + a.Replace("\"", "\\\"") + "\""));
+        }
+
+        /// <summary>
+        /// The items as one line for a trace.
+        /// </summary>
+        public static string DumpList(IEnumerable<string> list)
+        {
+            return list == null ? "null" : "[" + string.Join(", ", list) + "]";
         }
 
         /// <summary>

@@ -932,7 +932,7 @@ namespace Dazzle.Launcher
             internal override LaunchResult DoLaunch(IProvider store, IGlobalState state, string obrotroId, string appCommandLine, IResource optResource, string strJasonLaunchParam, bool vprefer=false)
             {
                 // The short overload passes a null reconnect action.
-                return DoLaunch(store, state, obrotroId, appCommandLine, null, strJasonLaunchParam, vprefer);
+                return DoLaunch(store, state, obrotroId, appCommandLine, (ReconnectAction)null, optResource, strJasonLaunchParam, vprefer);
             }
 
             internal override LaunchResult DoLaunch(IProvider store, IGlobalState state, string obrotroId, string appCommandLine, Program.ReconnectAction icaReconnectAction, IResource optResource, string strJasonLaunchParam, bool vprefer=false)

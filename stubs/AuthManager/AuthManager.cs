@@ -21,6 +21,7 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
     public enum AuthenticationFlags
     {
         None = 0,
+        AllowUI = 1,
     }
 
     /// <summary>

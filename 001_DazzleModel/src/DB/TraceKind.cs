@@ -8,5 +8,8 @@ namespace Dazzle.DB
         Info,
         Verbose,
         Debug,
+        Trace,
+        Error,
+        Dump,
     }
 }

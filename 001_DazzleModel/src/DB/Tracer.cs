@@ -9,6 +9,8 @@ namespace Dazzle.DB
     public class Tracer
     {
         public static readonly Tracer Rade = new Tracer("Rade");
+        public static readonly Tracer Launch = new Tracer("Launch");
+        public static readonly Tracer FTA = new Tracer("FTA");
 
         readonly string category;
 
