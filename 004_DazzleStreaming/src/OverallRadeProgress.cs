@@ -60,11 +60,6 @@ namespace Dazzle.Streaming
             }
         }
 
-        public int JobCount
-        {
-            get { return jobs; }
-        }
-
         public JobType Job
         {
             get { return InProgress ? JobType.Download : JobType.None; }
