@@ -43,7 +43,6 @@ namespace StoreServer
                     routes["POST " + path + "/token"] = (req, resp) =>
                     {
                         resp.StatusCode = 300;
-                        resp.ContentType = "application/vnd.citrix.requesttokenchoices+xml";
                         return TokenChoices(methods, req.Url.AbsoluteUri);
                     };
                 }
