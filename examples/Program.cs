@@ -97,8 +97,8 @@ namespace Examples
             string folder, initialApp, friendlyName;
             RadeUtils.GetOfflineAppData(resource.RID, out folder, out initialApp, out friendlyName);
             PackageStatus status = downloader.GetPackageStatusForLaunch(resource);
-            Console.WriteLine("deployed: {0}%, package status {1}, error {2}, state {3}",
-                status == PackageStatus.GotLocalPackage ? 100 : shown, status, resource.Progress.ErrorType, resource.State);
+            Console.WriteLine("last progress seen: {0:0}%, package status {1}, error {2}, state {3}",
+                shown, status, resource.Progress.ErrorType, resource.State);
             Console.WriteLine("local profile: {0}", folder);
 
             downloader.Refresh(RefreshMode.Network, true, null);

@@ -273,7 +273,7 @@ namespace Tests
             Assert.Equal(url, trampoline);
 
             var resource = new AppResource { RID = "Store@@Docs", FriendlyName = "Docs" };
-            Assert.Equal(LaunchResult.Success, CtxBrowserHelper.LaunchBrowser(resource, store, url, resource.RID, "corp"));
+            CtxBrowserHelper.LaunchBrowser(resource, store, url, resource.RID, "corp");
             Assert.Contains("/title Docs /id Store@@Docs /store http://127.0.0.1/Store/ /domain corp", WaitForLog("Browser started with"));
         }
 

@@ -33,9 +33,10 @@ namespace Dazzle.Launcher
         }
 
         /// <summary>
-        /// Starts the browser with the URL, the app's name and id, its store and the sign-in domain.
+        /// Starts the browser with the URL, the app's name and id, its store and the sign-in domain;
+        /// a failed start is traced.
         /// </summary>
-        internal static LaunchResult LaunchBrowser(IResource optResource, IProvider store, string url, string obrotroId, string domainValue)
+        internal static void LaunchBrowser(IResource optResource, IProvider store, string url, string obrotroId, string domainValue)
         {
             Tracer.Launch.Trace("Launch browser for {0}", url);
             string arguments = ProgramStarter.Quote(url);
@@ -55,7 +56,7 @@ namespace Dazzle.Launcher
             {
                 arguments += " /domain " + ProgramStarter.Quote(domainValue);
             }
-            return ProgramStarter.Start(Config.Browser, arguments);
+            ProgramStarter.Start(Config.Browser, arguments);
         }
     }
 }

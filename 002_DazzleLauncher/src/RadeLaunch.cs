@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Dazzle.DB;
 using Dazzle.Model;
@@ -39,7 +38,7 @@ namespace Dazzle.Launcher
                     Tracer.Launch.Trace("Package of {0} is not available", internalName);
                     return LaunchResult.Error;
                 }
-                string radPath = Path.ChangeExtension(Path.GetTempFileName(), ".rad");
+                string radPath = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), ".rad");
                 File.WriteAllText(radPath, radFile);
                 return ProgramStarter.Start(Config.StreamingClient, ProgramStarter.Quote(radPath) + Arguments(appCommandLine));
             }

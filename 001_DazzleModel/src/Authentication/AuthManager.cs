@@ -3,7 +3,7 @@ using Obrotro.DeliveryServices.Clients.AuthManager;
 namespace Dazzle.Model.Authentication
 {
     /// <summary>
-    /// Opens connections to the sign-in service.
+    /// Hands out the stand-in connection of stubs/AuthManager, since no sign-in service is here.
     /// </summary>
     public static class AuthManager
     {

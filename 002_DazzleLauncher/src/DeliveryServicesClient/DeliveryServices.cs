@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using Dazzle.Model.Authentication;
 using DeliveryServicesClient.DeliveryServices.Requests;
 using DeliveryServicesClient.DeliveryServices.Responses;
@@ -12,7 +11,7 @@ using Obrotro.DeliveryServices.Clients.AuthManager;
 namespace DeliveryServicesClient.DeliveryServices.Requests
 {
     /// <summary>
-    /// A request to a delivery service. Content is sent as the UTF-8 body, except with GET.
+    /// A request to a delivery service, sent with GET; its Content is not sent.
     /// </summary>
     public class DSWebRequest
     {
@@ -68,7 +67,6 @@ namespace DeliveryServicesClient.DeliveryServices
     public enum HttpMethod
     {
         Get,
-        Post,
     }
 
     /// <summary>
@@ -80,18 +78,9 @@ namespace DeliveryServicesClient.DeliveryServices
         public DSWebResponse SendAndReceive(DSWebRequest request)
         {
             var http = (HttpWebRequest)WebRequest.Create(request.Url);
-            http.Method = request.Method == HttpMethod.Post ? "POST" : "GET";
             foreach (var header in request.Headers)
             {
                 http.Headers[header.Key] = header.Value;
-            }
-            if (request.Content != null && request.Method != HttpMethod.Get)
-            {
-                byte[] body = Encoding.UTF8.GetBytes(request.Content);
-                using (Stream stream = http.GetRequestStream())
-                {
-                    stream.Write(body, 0, body.Length);
-                }
             }
 
             HttpWebResponse response;
