@@ -125,6 +125,7 @@ namespace Tests
         {
             var state = new AppState();
             string profile = Path.Combine(Root, "share", "Later", "Later.profile");
+            Directory.CreateDirectory(Path.GetDirectoryName(profile));  // the folder is there, its .profile not yet
             var resource = OfflineApp(state, "Later", profile);
             var downloader = new RadeDeployDownloader();
             ((IPackageDownloader)downloader).Register(state);

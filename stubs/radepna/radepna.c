@@ -8,14 +8,25 @@
  *
  * A .rad file is UTF-16 (as DazzleStreaming writes it) or UTF-8, of Name=Value lines; it names the
  * app (BrowserName), FriendlyName, InitialApp, Farm, optionally LicensePeriod (days, 30 when
- * missing), and PackageLocation, the package's .profile: its folder is what is deployed.
+ * missing), and PackageLocation, the package's .profile: its folder is what is deployed. A deploy
+ * is refused with a not-found code when that folder or the .profile is missing, and with the first
+ * code of the range that the downloader counts as permanent when the .profile holds no Target.
+ *
+ * LoadLibrary gives a handle for "radepna.dll" (this library) and for a file that dlopen can load,
+ * and NULL otherwise, so a Config.ObrotroRadePnaDll that names no library reports the client
+ * missing. The list of deploys in progress is guarded by one mutex: the job-queue thread starts
+ * deploys, the worker thread and the app's thread (through Retry) read and close them.
  */
+#define _GNU_SOURCE
 #include <dirent.h>
+#include <dlfcn.h>
 #include <errno.h>
+#include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <sys/stat.h>
 #include <time.h>
 #include <unistd.h>
@@ -24,6 +35,8 @@
 #define ERROR_PATH_NOT_FOUND 3u
 #define ERROR_INVALID_DATA 13u
 #define ERROR_NOT_FOUND 1168u
+/* The first of the codes that the downloader counts as permanent: no Target in the .profile. */
+#define ERROR_NO_SUITABLE_TARGET 234881425u
 #define MAXTEXT 4096
 
 typedef struct {
@@ -53,7 +66,9 @@ typedef struct Deploy {
     size_t count, done;
 } Deploy;
 
+/* The deploys in progress, changed and read by the job-queue, worker and app threads. */
 static Deploy *deploys;
+static pthread_mutex_t deploys_lock = PTHREAD_MUTEX_INITIALIZER;
 
 static void store_dir(char *out)
 {
@@ -134,13 +149,14 @@ static uint16_t *to_utf16(const char *s)
     return out;
 }
 
-/* Reads Name=Value lines into app; returns 0 when the file can't be read. */
-static int read_pairs(const char *path, App *app)
+/* A file's text as UTF-8, from UTF-16 (with its byte order mark) or UTF-8; NULL when it can't be
+ * read. The caller frees it. */
+static char *read_text(const char *path)
 {
     FILE *f = fopen(path, "rb");
     long size;
-    char *raw, *text, *line, *save;
-    if (!f) return 0;
+    char *raw, *text;
+    if (!f) return NULL;
     fseek(f, 0, SEEK_END);
     size = ftell(f);
     fseek(f, 0, SEEK_SET);
@@ -158,6 +174,24 @@ static int read_pairs(const char *path, App *app)
         free(wide);
     } else
         strcpy(text, raw);
+    free(raw);
+    return text;
+}
+
+/* Whether a .profile's text holds a Target element. */
+static int has_target(const char *text)
+{
+    const char *at;
+    for (at = strstr(text, "<Target"); at; at = strstr(at + 1, "<Target"))
+        if (strchr(">/ \t\r\n", at[7]) && at[7]) return 1;
+    return 0;
+}
+
+/* Reads Name=Value lines into app; returns 0 when the file can't be read. */
+static int read_pairs(const char *path, App *app)
+{
+    char *text = read_text(path), *line, *save;
+    if (!text) return 0;
     memset(app, 0, sizeof *app);
     app->period = 30;
     for (line = strtok_r(text, "\r\n", &save); line; line = strtok_r(NULL, "\r\n", &save)) {
@@ -173,7 +207,6 @@ static int read_pairs(const char *path, App *app)
         else if (!strcmp(line, "Renewed")) app->renewed = atol(eq);
         else if (!strcmp(line, "Percent")) app->percent = atol(eq);
     }
-    free(raw);
     free(text);
     return 1;
 }
@@ -216,18 +249,21 @@ static void list_files(Deploy *d, const char *root, const char *rel)
     closedir(dir);
 }
 
-/* Says the library is there; nothing is loaded. */
+/* A handle for radepna.dll (this library) or for a file that dlopen can load; NULL otherwise. */
 void *LoadLibrary(const char *fileName)
 {
-    (void)fileName;
-    return (void *)1;
+    Dl_info self;
+    if (fileName && !strcasecmp(fileName, "radepna.dll") && dladdr((void *)LoadLibrary, &self))
+        return dlopen(self.dli_fname, RTLD_LAZY);
+    return fileName ? dlopen(fileName, RTLD_LAZY) : NULL;
 }
 
 uint32_t RadePNA_DeployStart(const uint16_t *radFileName, void **handle, int fIsRadFile)
 {
-    char rad[MAXTEXT], dir[MAXTEXT], *slash;
+    char rad[MAXTEXT], dir[MAXTEXT], *slash, *profile;
     Deploy *d = calloc(1, sizeof *d);
     struct stat st;
+    int target;
     (void)fIsRadFile;
     *handle = NULL;
     from_wide(radFileName, rad);
@@ -236,6 +272,10 @@ uint32_t RadePNA_DeployStart(const uint16_t *radFileName, void **handle, int fIs
     snprintf(d->src, MAXTEXT, "%s", d->app.package);
     if ((slash = strrchr(d->src, '/'))) *slash = 0;
     if (stat(d->src, &st) != 0 || !S_ISDIR(st.st_mode)) { free(d); return ERROR_PATH_NOT_FOUND; }
+    if (!(profile = read_text(d->app.package))) { free(d); return ERROR_FILE_NOT_FOUND; }
+    target = has_target(profile);
+    free(profile);
+    if (!target) { free(d); return ERROR_NO_SUITABLE_TARGET; }
     list_files(d, d->src, "");
     app_dir(d->app.rid, dir);
     snprintf(d->meta, MAXTEXT, "%s/app.meta", dir);
@@ -245,8 +285,10 @@ uint32_t RadePNA_DeployStart(const uint16_t *radFileName, void **handle, int fIs
     d->app.renewed = (long)time(NULL);
     d->app.percent = d->count == 0 ? 100 : 0;
     write_meta(d->meta, &d->app);
+    pthread_mutex_lock(&deploys_lock);
     d->next = deploys;
     deploys = d;
+    pthread_mutex_unlock(&deploys_lock);
     *handle = d;
     return 0;
 }
@@ -261,9 +303,11 @@ static Deploy *find_deploy(void *handle)
 /* Copies the next file of the deploy and reports the share copied so far. */
 uint32_t RadePNA_DeployStatus(void *handle, uint32_t *percentage)
 {
-    Deploy *d = find_deploy(handle);
-    if (!d) return ERROR_NOT_FOUND;
-    if (d->done < d->count) {
+    uint32_t rc = 0;
+    Deploy *d;
+    pthread_mutex_lock(&deploys_lock);
+    if (!(d = find_deploy(handle))) rc = ERROR_NOT_FOUND;
+    else if (d->done < d->count) {
         char from[MAXTEXT], to[MAXTEXT], buf[65536], *slash;
         FILE *in, *out;
         size_t n;
@@ -275,26 +319,30 @@ uint32_t RadePNA_DeployStatus(void *handle, uint32_t *percentage)
         if (!in || !out) {
             if (in) fclose(in);
             if (out) fclose(out);
-            return ERROR_FILE_NOT_FOUND;
+            rc = ERROR_FILE_NOT_FOUND;
+        } else {
+            while ((n = fread(buf, 1, sizeof buf, in)) > 0) fwrite(buf, 1, n, out);
+            fclose(in);
+            fclose(out);
+            d->done++;
+            d->app.percent = (long)(d->done * 100 / d->count);
+            write_meta(d->meta, &d->app);
         }
-        while ((n = fread(buf, 1, sizeof buf, in)) > 0) fwrite(buf, 1, n, out);
-        fclose(in);
-        fclose(out);
-        d->done++;
-        d->app.percent = (long)(d->done * 100 / d->count);
-        write_meta(d->meta, &d->app);
     }
-    *percentage = (uint32_t)d->app.percent;
-    return 0;
+    if (rc == 0) *percentage = (uint32_t)d->app.percent;
+    pthread_mutex_unlock(&deploys_lock);
+    return rc;
 }
 
 uint32_t RadePNA_DeployClose(void *handle)
 {
     Deploy **p;
     size_t i;
+    pthread_mutex_lock(&deploys_lock);
     for (p = &deploys; *p && *p != handle; p = &(*p)->next);
-    if (!*p) return ERROR_NOT_FOUND;
+    if (!*p) { pthread_mutex_unlock(&deploys_lock); return ERROR_NOT_FOUND; }
     *p = ((Deploy *)handle)->next;
+    pthread_mutex_unlock(&deploys_lock);
     for (i = 0; i < ((Deploy *)handle)->count; i++) free(((Deploy *)handle)->files[i]);
     free(((Deploy *)handle)->files);
     free(handle);
