@@ -13,7 +13,7 @@ namespace Examples
     /// </summary>
     public class AppResource : IResource
     {
-        SubscriptionState state;
+        private SubscriptionState state;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -54,7 +54,7 @@ namespace Examples
         public IProgressInfo Progress { get; set; } = NullProgressInfo.Singleton;
         public bool SupportsServerSideSubscription { get; set; }
         public IEnumerable<string> FileExtensions { get; set; } = new string[0];
-        public CitrixOnlinePromptMode? CitrixOnlinePromptMode { get; set; }
+        public ObrotroOnlinePromptMode? ObrotroOnlinePromptMode { get; set; }
         public bool IsLaunching { get; set; }
         public string StoreToolTip { get; set; }
         public string MyAppToolTip { get; set; }
@@ -98,10 +98,7 @@ namespace Examples
             return RID;
         }
     }
-}
 
-namespace Examples
-{
     /// <summary>
     /// The app's part: a store provider the user has added.
     /// </summary>
@@ -111,7 +108,7 @@ namespace Examples
         /// The ids of the apps the store publishes for ICA launch.
         /// </summary>
         public readonly List<string> Apps = new List<string>();
-        string launchParam;
+        private string launchParam;
 
         /// <summary>
         /// The .profile of each offline app's package, by RID; GetRadFile names it.
@@ -170,10 +167,7 @@ namespace Examples
             return true;
         }
     }
-}
 
-namespace Examples
-{
     /// <summary>
     /// The app's part: its global state with its providers and resources.
     /// </summary>
@@ -207,7 +201,7 @@ namespace Examples
         public IProvider CurrentProvider { get; set; }
         public bool EditStoreDialogClosed { get; set; }
 
-        IProgressInfo globalProgress = NullProgressInfo.Singleton;
+        private IProgressInfo globalProgress = NullProgressInfo.Singleton;
 
         public IProgressInfo GlobalProgress
         {

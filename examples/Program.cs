@@ -32,7 +32,7 @@ namespace Examples
             }
         }
 
-        static void Model()
+        private static void Model()
         {
             var resource = new AppResource { RID = "notepad", State = SubscriptionState.LogicallyGot };
             resource.ServerState = ServerSubscriptionState.NotSubscribed;
@@ -63,7 +63,7 @@ namespace Examples
         /// The app's part: a state holding one offline app, subscribed with its update selected,
         /// whose store's .rad file names the package's .profile. The downloader deploys it.
         /// </summary>
-        static int Streaming(string packageFolder)
+        private static int Streaming(string packageFolder)
         {
             string profile = Directory.GetFiles(packageFolder, "*.profile").First();
             var provider = new AppProvider("Store", "http://127.0.0.1/Store/");
@@ -120,7 +120,7 @@ namespace Examples
         /// <summary>
         /// The diagnostics tool's part: list the plug-in's tests and run each.
         /// </summary>
-        static void Sson()
+        private static void Sson()
         {
             IChecker checker = new SSOnCheckerPlugin();
             foreach (TestInfo test in checker.GetTestsInfo())
@@ -130,7 +130,7 @@ namespace Examples
             }
         }
 
-        static void DtoExample()
+        private static void DtoExample()
         {
             var dto = new Dto
             {

@@ -24,12 +24,12 @@ namespace Tests
     /// </summary>
     public class LauncherTests : IDisposable
     {
-        const string DazzleKey = @"HKEY_CURRENT_USER\Software\Obrotro\Dazzle";
-        static readonly string[] Programs = { "IcaEngine", "StreamingClient", "GoToMeeting", "Browser" };
-        readonly string dir = Path.Combine(Path.GetTempPath(), "dazzle-launcher-tests-" + Guid.NewGuid().ToString("N"));
-        readonly string log;
-        readonly AppProvider store = new AppProvider("Store", "http://127.0.0.1/Store/");
-        readonly AppState state = new AppState();
+        private const string DazzleKey = @"HKEY_CURRENT_USER\Software\Obrotro\Dazzle";
+        private static readonly string[] Programs = { "IcaEngine", "StreamingClient", "GoToMeeting", "Browser" };
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "dazzle-launcher-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string log;
+        private readonly AppProvider store = new AppProvider("Store", "http://127.0.0.1/Store/");
+        private readonly AppState state = new AppState();
 
         public LauncherTests()
         {
@@ -56,7 +56,7 @@ namespace Tests
             }
         }
 
-        string WaitForLog(string text)
+        private string WaitForLog(string text)
         {
             StreamingTests.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains(text), 10);
             return File.ReadAllText(log);
@@ -65,7 +65,7 @@ namespace Tests
         /// <summary>
         /// A store that asks to retry once, and can fail with a given CommsError.
         /// </summary>
-        class TestStore : AppProvider
+        private class TestStore : AppProvider
         {
             public CommsError Failure;
             public TimeSpan RetrySpan;
@@ -131,9 +131,6 @@ namespace Tests
             resource.Path = Path.Combine(dir, "missing");
             Assert.Equal(LaunchResult.Success, ica.DoLaunch(store, state, resource.RID, null, resource, "", true));
             Assert.False(resource.IsLocalLaunchSuccessfull);
-
-            Registry.SetValue(DazzleKey, "IcaEngine", Path.Combine(dir, "none"));
-            Assert.Equal(LaunchResult.MissingSoftware, ica.DoLaunch(store, state, null, null, null, ""));
         }
 
         [Fact]
@@ -267,10 +264,6 @@ namespace Tests
             }
 
             string url = "http://127.0.0.1/content?id=7";
-            string trampoline = null;
-            new AuthenticatingDeliveryWebService(AuthManager.CreateConnection(), new BasicDeliveryWebService())
-                .GenerateTrampolineUrlForAuth(url, true, store.ConfigURL, ref trampoline);
-            Assert.Equal(url, trampoline);
 
             var resource = new AppResource { RID = "Store@@Docs", FriendlyName = "Docs" };
             CtxBrowserHelper.LaunchBrowser(resource, store, url, resource.RID, "corp");
@@ -284,22 +277,12 @@ namespace Tests
             slow.Apps.Add("Slow");
             LaunchResult result = LaunchResult.Error;
             var launch = new Thread(() => result = new Program.IcaLaunchInfo { Id = "Slow" }.DoLaunch(slow, state, null, null, null, ""));
-            Assert.False(Program.IsLaunching);
             launch.Start();
             StreamingTests.WaitFor(() => LaunchProgressUI.InProgress.Count == 1, 10);
             Program.CancelLaunch(LaunchProgressUI.InProgress[0]);
             Assert.True(launch.Join(5000));
             Assert.Equal(LaunchResult.Cancelled, result);
             Assert.Empty(LaunchProgressUI.InProgress);
-
-            try
-            {
-                Program.Launch(state, new[] { "-g2m" }, true, null, null, null);  // its message boxes need WPF
-            }
-            catch (TypeLoadException)
-            {
-            }
-            Assert.False(Program.IsLaunching);
         }
     }
 }

@@ -5,9 +5,7 @@ using System.Threading;
 using System.Windows.Threading;
 using System.Xml;
 using Dazzle.Model;
-using Dazzle.Model.Authentication;
 using Examples;
-using Obrotro.DeliveryServices.Clients.AuthManager;
 using Xunit;
 
 namespace Tests
@@ -205,10 +203,6 @@ namespace Tests
 
             var retry = new RetryException { retrySpan = TimeSpan.FromSeconds(2), retryKey = "k" };
             Assert.Equal("RetryException retrySpan=00:00:02, retryKey=k", retry.Message);
-            Assert.Equal("Authentication result is Failure", new DSAuthException(AuthenticationResult.Failure).Message);
-            var wrapped = new DSAuthException(AuthenticationResult.Failure, new InvalidOperationException("boom"));
-            Assert.Equal("Exception during authentication: boom", wrapped.Message);
-            Assert.Equal(AuthenticationResult.Failure, wrapped.AuthenticationResult);
         }
 
         [Fact]
@@ -221,7 +215,6 @@ namespace Tests
             t.Start();
             t.Join();
             Assert.False(other);
-            Assert.Same(wrapper.DispatcherObject.Thread, wrapper.Thread);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Tests
         /// <summary>
         /// Answers each value by its name alone, whatever the key; stores come from Sites.
         /// </summary>
-        class NamedValues : IRegistryReader
+        private class NamedValues : IRegistryReader
         {
             public Dictionary<string, string> Values = new Dictionary<string, string>();
             public List<Dictionary<string, string>> UserSites = new List<Dictionary<string, string>>();
@@ -49,9 +49,9 @@ namespace Tests
             }
         }
 
-        const string ZoneMap = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Ranges\DazzleTests";
-        const string IntranetZone = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\1";
-        readonly NamedValues registry = new NamedValues();
+        private const string ZoneMap = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\127.0.0.1";
+        private const string IntranetZone = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\1";
+        private readonly NamedValues registry = new NamedValues();
 
         public SSOnCheckerTests()
         {
@@ -63,12 +63,12 @@ namespace Tests
             Dependencies.ResetToDefaults();
         }
 
-        static Dictionary<string, string> Site(string name, string type, string urlName, string url)
+        private static Dictionary<string, string> Site(string name, string type, string urlName, string url)
         {
             return new Dictionary<string, string> { { "name", name }, { "type", type }, { urlName, url } };
         }
 
-        static int FreePort()
+        private static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -165,11 +165,10 @@ namespace Tests
                 Registry.CurrentUser.DeleteSubKeyTree(IntranetZone, false);
                 Assert.Equal(ResultCode.Warning, run(Strings.Test_StoreInternetSettings_0, "Store").Code);
                 using (var zone = Registry.CurrentUser.CreateSubKey(IntranetZone))
-                using (var range = Registry.CurrentUser.CreateSubKey(ZoneMap))
+                using (var domain = Registry.CurrentUser.CreateSubKey(ZoneMap))
                 {
                     zone.SetValue("1A00", 0x20000, RegistryValueKind.DWord);
-                    range.SetValue(":Range", "127.0.0.1");
-                    range.SetValue("http", 1, RegistryValueKind.DWord);
+                    domain.SetValue("http", 1, RegistryValueKind.DWord);
                 }
                 plugin.GetTestsInfo();
                 Assert.Equal(Strings.Detail_InternetSettingsAutoLogonEnabled, run(Strings.Test_StoreInternetSettings_0, "Store").Message);

@@ -21,7 +21,7 @@ namespace Tests
     public class StreamingTests : IDisposable
     {
         internal static readonly string Root = Path.Combine(Path.GetTempPath(), "dazzle-streaming-tests-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> rids = new List<string>();
+        private readonly List<string> rids = new List<string>();
 
         static StreamingTests()
         {
@@ -47,14 +47,14 @@ namespace Tests
             return WriteProfile(Path.Combine(folder, name + ".profile"), version);
         }
 
-        static string WriteProfile(string path, int version)
+        private static string WriteProfile(string path, int version)
         {
             string oses = string.Concat(Enumerable.Range(1, 12).Select(i => "<OS><Enum>" + i + "</Enum><ServicePacks>FFFFFFFF</ServicePacks></OS>"));
             File.WriteAllText(path, "<Profile><Target><OSes>" + oses + "</OSes><Ver>" + version + "</Ver></Target></Profile>");
             return path;
         }
 
-        AppResource OfflineApp(AppState state, string name, string profile)
+        private AppResource OfflineApp(AppState state, string name, string profile)
         {
             var provider = state.Providers.OfType<AppProvider>().FirstOrDefault();
             if (provider == null)
@@ -87,7 +87,7 @@ namespace Tests
             Assert.True(done());
         }
 
-        static object AppValue(IResource r, string name)
+        private static object AppValue(IResource r, string name)
         {
             return Registry.GetValue(@"HKEY_CURRENT_USER\Software\Obrotro\Dazzle\Apps\" + r.LocalRegistryKey, name, null);
         }

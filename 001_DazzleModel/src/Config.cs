@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Dazzle.DB;
 using Microsoft.Win32;
 
 namespace Dazzle
@@ -10,7 +11,7 @@ namespace Dazzle
     /// </summary>
     public static class Config
     {
-        const string Key = @"HKEY_CURRENT_USER\Software\Obrotro\Dazzle";
+        private const string Key = @"HKEY_CURRENT_USER\Software\Obrotro\Dazzle";
 
         /// <summary>
         /// Offline apps are launched online, and nothing is deployed for them.
@@ -133,16 +134,16 @@ namespace Dazzle
         {
             foreach (string program in new[] { IcaEngine, StreamingClient, GoToMeeting, Browser })
             {
-                System.Diagnostics.Trace.WriteLine(program + (File.Exists(program) ? " is installed" : " is missing"), "Config");
+                Tracer.Launch.Trace(File.Exists(program) ? "{0} is installed" : "{0} is missing", program);
             }
         }
 
-        static string ReadPath(string name, string defaultValue)
+        private static string ReadPath(string name, string defaultValue)
         {
             return Environment.ExpandEnvironmentVariables(Registry.GetValue(Key, name, null) as string ?? defaultValue);
         }
 
-        static int ReadInt(string name, int defaultValue)
+        private static int ReadInt(string name, int defaultValue)
         {
             object value = Registry.GetValue(Key, name, null);
             int parsed;
@@ -156,7 +157,7 @@ namespace Dazzle
         /// <summary>
         /// A DWORD counts as true when it isn't 0; a string when it is "true" or "1".
         /// </summary>
-        static bool ReadBool(string name, bool defaultValue)
+        private static bool ReadBool(string name, bool defaultValue)
         {
             object value = Registry.GetValue(Key, name, null);
             if (value is int)

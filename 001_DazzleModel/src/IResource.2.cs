@@ -162,7 +162,7 @@ namespace Dazzle.Model
         InstallerJob.Status Install(bool isInitialSubscribe, bool allowCredUI);
 
         // during install on corporate clients, this is non-null
-        CitrixOnlinePromptMode? CitrixOnlinePromptMode { get; }
+        ObrotroOnlinePromptMode? ObrotroOnlinePromptMode { get; }
 
 
 

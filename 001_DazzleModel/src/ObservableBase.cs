@@ -20,9 +20,9 @@ namespace Dazzle.Model
     /// </summary>
     public abstract class ObservableBase : INotifyPropertyChanged, IDbDump
     {
-        readonly object sync = new object();
-        PropertyChangeBlock openBlock;
-        int depth;
+        private readonly object sync = new object();
+        private PropertyChangeBlock openBlock;
+        private int depth;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -85,7 +85,7 @@ namespace Dazzle.Model
             return string.Equals(a, b, StringComparison.Ordinal);
         }
 
-        void Change(string name, bool withDependents)
+        private void Change(string name, bool withDependents)
         {
             List<string> raise = null;
             lock (sync)

@@ -3,7 +3,7 @@ using System;
 namespace Dazzle.Model
 {
     /// <summary>
-    /// Flags combine by bitwise OR, so each new member needs its own unused power of two; 2048 is
+    /// Flags combine by bitwise OR, so each new member needs its own unused power of two; 4096 is
     /// the next free one. Test with HasFlag or a mask, because an equality test fails once any
     /// other bit is set.
     /// </summary>

@@ -15,7 +15,7 @@ namespace Dazzle.Launcher
         /// <summary>
         /// The response header by which the server lets the built-in browser open the content.
         /// </summary>
-        const string LaunchHeader = "X-Obrotro-CWA-Launch";
+        private const string LaunchHeader = "X-Obrotro-CWA-Launch";
 
         /// <summary>
         /// Allowed only when the SSO response's headers ("Name: value") hold LaunchHeader with the

@@ -104,7 +104,7 @@ namespace Dazzle.Launcher
         /// <summary>
         /// Starts the resource's local copy and records whether that worked.
         /// </summary>
-        static bool LaunchLocalApp(IResource resource)
+        private static bool LaunchLocalApp(IResource resource)
         {
             try
             {

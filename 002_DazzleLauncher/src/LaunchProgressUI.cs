@@ -11,8 +11,8 @@ namespace Dazzle.Launcher
     /// </summary>
     public static class LaunchProgressUI
     {
-        static readonly Dictionary<uint, ManualResetEvent> launches = new Dictionary<uint, ManualResetEvent>();
-        static uint lastId;
+        private static readonly Dictionary<uint, ManualResetEvent> launches = new Dictionary<uint, ManualResetEvent>();
+        private static uint lastId;
 
         /// <summary>
         /// The ids of the launches in progress.

@@ -9,8 +9,8 @@ namespace Dazzle.Launcher
     /// </summary>
     static class ProblemReporter
     {
-        [ThreadStatic] static bool suppressed;
-        [ThreadStatic] static bool errorNoted;
+        [ThreadStatic] private static bool suppressed;
+        [ThreadStatic] private static bool errorNoted;
 
         internal static void SuppressCallComplete()
         {

@@ -59,7 +59,7 @@ namespace Dazzle.Launcher
             }
         }
 
-        static string Arguments(string appCommandLine)
+        private static string Arguments(string appCommandLine)
         {
             return string.IsNullOrEmpty(appCommandLine) ? "" : " " + appCommandLine;
         }

@@ -9,9 +9,9 @@ namespace Dazzle.Streaming
     /// </summary>
     class OverallRadeProgress : ObservableBase, IProgressInfo
     {
-        double soFar, jobSize, batchSoFar, batchJobSize;
-        int jobs, batchJobs;
-        ProgressErrorType errorType, batchErrorType;
+        private double soFar, jobSize, batchSoFar, batchJobSize;
+        private int jobs, batchJobs;
+        private ProgressErrorType errorType, batchErrorType;
 
         public void StartBatchUpdate()
         {

@@ -7,9 +7,9 @@ namespace SSOnChecker
 {
     public static class Utils
     {
-        const string InternetSettings = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-        const int IntranetZone = 1;
-        const int InternetZone = 3;
+        private const string InternetSettings = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+        private const int IntranetZone = 1;
+        private const int InternetZone = 3;
 
         /// <summary>
         /// The value stored under key, or the type's default (null for classes) when it is missing.
@@ -56,9 +56,8 @@ namespace SSOnChecker
         }
 
         /// <summary>
-        /// The zone the ZoneMap assigns to the url's host, by domain (most specific first), then by
-        /// address range; otherwise a host without dots is in the intranet and any other on the
-        /// Internet.
+        /// The zone the ZoneMap assigns to the url's host by domain (most specific first); otherwise a
+        /// host without dots is in the intranet and any other on the Internet.
         /// </summary>
         private static int GetZone(Uri url)
         {
@@ -73,24 +72,6 @@ namespace SSOnChecker
                 if (zone.HasValue)
                 {
                     return zone.Value;
-                }
-            }
-
-            using (var ranges = Registry.CurrentUser.OpenSubKey(zoneMap + "Ranges"))
-            {
-                foreach (string range in ranges == null ? new string[0] : ranges.GetSubKeyNames())
-                {
-                    using (var rangeKey = ranges.OpenSubKey(range))
-                    {
-                        if (string.Equals(rangeKey.GetValue(":Range") as string, url.Host, StringComparison.OrdinalIgnoreCase))
-                        {
-                            int? zone = ReadZone(zoneMap + @"Ranges\" + range, url.Scheme);
-                            if (zone.HasValue)
-                            {
-                                return zone.Value;
-                            }
-                        }
-                    }
                 }
             }
 

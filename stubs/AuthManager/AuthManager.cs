@@ -11,7 +11,6 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
     public enum AuthenticationResult
     {
         Success,
-        Failure,
     }
 
     /// <summary>

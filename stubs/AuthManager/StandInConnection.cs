@@ -59,9 +59,9 @@ namespace Obrotro.DeliveryServices.Clients.AuthManager
         {
         }
 
-        class RequestContext : IAuthRequestContext
+        private class RequestContext : IAuthRequestContext
         {
-            readonly string url;
+            private readonly string url;
 
             public RequestContext(string url)
             {

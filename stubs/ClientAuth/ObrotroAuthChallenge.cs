@@ -10,7 +10,7 @@ namespace Obrotro.DeliveryServices.ClientAuth
 {
     public class ObrotroAuthChallenge
     {
-        const string Scheme = "ObrotroAuth";
+        private const string Scheme = "ObrotroAuth";
 
         public List<string> Locations { get; private set; }
         public string Realm { get; private set; }

@@ -8,18 +8,10 @@ using System.Windows.Input;
 namespace MasaSam.Controls
 {
     /// <summary>
-    /// Carries the value before and after the user's click.
+    /// The event data of RatingChanged; the new value is the control's Value.
     /// </summary>
     public class RatingChangedEventArgs : EventArgs
     {
-        public RatingChangedEventArgs(int oldValue, int newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public int OldValue { get; private set; }
-        public int NewValue { get; private set; }
     }
 
     /// <summary>
@@ -27,9 +19,9 @@ namespace MasaSam.Controls
     /// </summary>
     public class Rating : UserControl
     {
-        const int StarCount = 5;
-        readonly TextBlock[] stars = new TextBlock[StarCount];
-        int value;
+        private const int StarCount = 5;
+        private readonly TextBlock[] stars = new TextBlock[StarCount];
+        private int value;
 
         public event EventHandler<RatingChangedEventArgs> RatingChanged;
 
@@ -55,13 +47,12 @@ namespace MasaSam.Controls
                 {
                     return;
                 }
-                int old = this.value;
                 this.value = value;
                 for (int i = 0; i < StarCount; i++)
                 {
                     stars[i].Text = i < value ? "\u2605" : "\u2606";
                 }
-                RatingChanged?.Invoke(this, new RatingChangedEventArgs(old, value));
+                RatingChanged?.Invoke(this, new RatingChangedEventArgs());
             }
         }
     }

@@ -14,8 +14,8 @@ namespace StoreServer
 {
     public class Server : IDisposable
     {
-        readonly HttpListener listener = new HttpListener();
-        readonly Dictionary<string, Func<HttpListenerRequest, HttpListenerResponse, string>> routes =
+        private readonly HttpListener listener = new HttpListener();
+        private readonly Dictionary<string, Func<HttpListenerRequest, HttpListenerResponse, string>> routes =
             new Dictionary<string, Func<HttpListenerRequest, HttpListenerResponse, string>>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace StoreServer
             listener.Close();
         }
 
-        void Serve()
+        private void Serve()
         {
             while (listener.IsListening)
             {
@@ -96,7 +96,7 @@ namespace StoreServer
             }
         }
 
-        static string PnaConfig(string[] methods)
+        private static string PnaConfig(string[] methods)
         {
             var xml = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<PNAgent_Configuration>\n  <Logon>\n");
             foreach (string m in methods)
@@ -106,7 +106,7 @@ namespace StoreServer
             return xml.Append("  </Logon>\n</PNAgent_Configuration>\n").ToString();
         }
 
-        static string TokenChoices(string[] protocols, string location)
+        private static string TokenChoices(string[] protocols, string location)
         {
             var xml = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<requesttokenchoices xmlns=\"urn:storeserver:requesttokenchoices\">\n  <choices>\n");
             foreach (string p in protocols)

@@ -12,9 +12,9 @@ namespace Dazzle.DB
         public static readonly Tracer Launch = new Tracer("Launch");
         public static readonly Tracer FTA = new Tracer("FTA");
 
-        readonly string category;
+        private readonly string category;
 
-        Tracer(string category)
+        private Tracer(string category)
         {
             this.category = category;
         }
@@ -75,19 +75,19 @@ namespace Dazzle.DB
             return new BlockEnd(() => Write(kind.ToString(), "< " + name));
         }
 
-        static string Format(string format, object[] args)
+        private static string Format(string format, object[] args)
         {
             return args == null || args.Length == 0 ? format : string.Format(format, args);
         }
 
-        void Write(string kind, string message)
+        private void Write(string kind, string message)
         {
             System.Diagnostics.Trace.WriteLine(kind + ": " + message, category);
         }
 
-        sealed class BlockEnd : IDisposable
+        private sealed class BlockEnd : IDisposable
         {
-            Action end;
+            private Action end;
 
             public BlockEnd(Action end)
             {

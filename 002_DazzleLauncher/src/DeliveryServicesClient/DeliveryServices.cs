@@ -36,7 +36,7 @@ namespace DeliveryServicesClient.DeliveryServices.Responses
     /// </summary>
     public class DSWebResponse
     {
-        readonly List<string> headers = new List<string>();
+        private readonly List<string> headers = new List<string>();
 
         public HttpStatusCode Status { get; set; }
         public string ContentType { get; set; }
@@ -121,8 +121,8 @@ namespace DeliveryServicesClient.DeliveryServices
     /// </summary>
     public class AuthenticatingDeliveryWebService
     {
-        readonly IAuthManagerConnection connection;
-        readonly BasicDeliveryWebService service;
+        private readonly IAuthManagerConnection connection;
+        private readonly BasicDeliveryWebService service;
 
         public AuthenticatingDeliveryWebService(IAuthManagerConnection connection, BasicDeliveryWebService service)
         {
@@ -189,7 +189,7 @@ namespace DeliveryServicesClient.DeliveryServices
             trampolineUrl = generated;
         }
 
-        static AuthenticationFlags Flags(bool allowUi)
+        private static AuthenticationFlags Flags(bool allowUi)
         {
             return allowUi ? AuthenticationFlags.AllowUI : AuthenticationFlags.None;
         }

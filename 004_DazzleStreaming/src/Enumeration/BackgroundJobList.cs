@@ -14,10 +14,10 @@ namespace Dazzle.Enumeration
     {
         public static readonly BackgroundJobList Instance = new BackgroundJobList("BgJobs");
 
-        readonly string name;
-        readonly LinkedList<KeyValuePair<string, Action>> queue = new LinkedList<KeyValuePair<string, Action>>();
-        readonly LinkedList<KeyValuePair<string, Action>> lowPriority = new LinkedList<KeyValuePair<string, Action>>();
-        Thread worker;
+        private readonly string name;
+        private readonly LinkedList<KeyValuePair<string, Action>> queue = new LinkedList<KeyValuePair<string, Action>>();
+        private readonly LinkedList<KeyValuePair<string, Action>> lowPriority = new LinkedList<KeyValuePair<string, Action>>();
+        private Thread worker;
 
         public BackgroundJobList(string name)
         {
@@ -64,7 +64,7 @@ namespace Dazzle.Enumeration
             }
         }
 
-        static LinkedListNode<KeyValuePair<string, Action>> Find(LinkedList<KeyValuePair<string, Action>> list, string key)
+        private static LinkedListNode<KeyValuePair<string, Action>> Find(LinkedList<KeyValuePair<string, Action>> list, string key)
         {
             for (var node = list.First; node != null; node = node.Next)
             {
@@ -76,7 +76,7 @@ namespace Dazzle.Enumeration
             return null;
         }
 
-        void Wake()
+        private void Wake()
         {
             if (worker == null)
             {
@@ -86,7 +86,7 @@ namespace Dazzle.Enumeration
             Monitor.PulseAll(queue);
         }
 
-        void Work()
+        private void Work()
         {
             while (true)
             {

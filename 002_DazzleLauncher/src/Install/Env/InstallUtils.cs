@@ -10,8 +10,8 @@ namespace Dazzle.Install.Env
     /// </summary>
     public static class InstallUtils
     {
-        const string Classes = @"Software\Classes\";
-        const string PlaceholderProgId = "DazzleDefaultFTA";
+        private const string Classes = @"Software\Classes\";
+        private const string PlaceholderProgId = "DazzleDefaultFTA";
 
         public static void CreateDefaultFileTypeAssociation(string extension, string shortcut)
         {

@@ -11,7 +11,7 @@ namespace Dazzle.Install.Env
     /// </summary>
     public static class Installer
     {
-        const string AppsKey = @"Software\Obrotro\Dazzle\Apps\";
+        private const string AppsKey = @"Software\Obrotro\Dazzle\Apps\";
 
         /// <summary>
         /// Set by the app when the resource is delivered as an offline (streamed) app.
@@ -70,13 +70,13 @@ namespace Dazzle.Install.Env
             return Get(rid, "RadePackage") as string;
         }
 
-        static bool GetBool(string key, string name)
+        private static bool GetBool(string key, string name)
         {
             object value = Get(key, name);
             return value is int && (int)value != 0;
         }
 
-        static object Get(string key, string name)
+        private static object Get(string key, string name)
         {
             if (key == null)
             {
@@ -91,7 +91,7 @@ namespace Dazzle.Install.Env
         /// <summary>
         /// A null value deletes it.
         /// </summary>
-        static void Set(string key, string name, object value)
+        private static void Set(string key, string name, object value)
         {
             if (key == null)
             {

@@ -9,7 +9,7 @@ namespace Dazzle.Install.Env
     /// </summary>
     public static class NetworkShare
     {
-        static volatile bool authFailed;
+        private static volatile bool authFailed;
 
         /// <summary>
         /// Whether the folder of the package location (a .profile path) can be listed with the

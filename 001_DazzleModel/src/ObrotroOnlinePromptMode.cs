@@ -4,7 +4,7 @@ namespace Dazzle.Model
     /// Prompt choice for corporate install; IResource exposes it as nullable, non-null only during
     /// install on corporate clients.
     /// </summary>
-    public enum CitrixOnlinePromptMode
+    public enum ObrotroOnlinePromptMode
     {
         FreeTrial,    // for an installer that just offers connections to MyOffice and MyCitrix
         Corporate,    // for an installer that is offering to upgrade an enterprise installer
