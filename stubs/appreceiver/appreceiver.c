@@ -24,7 +24,7 @@
 static int url_host(const uint16_t *url, char *host)
 {
     char text[1024];
-    const char *start, *end;
+    const char *start, *end, *at;
     size_t n = 0;
     while (url[n] && n + 1 < sizeof text) {
         text[n] = url[n] < 0x80 ? (char)url[n] : '?';
@@ -34,7 +34,7 @@ static int url_host(const uint16_t *url, char *host)
     start = strstr(text, "://");
     start = start ? start + 3 : text;
     end = start + strcspn(start, "/?#");
-    for (const char *at = start; at < end; at++)
+    for (at = start; at < end; at++)
         if (*at == '@') start = at + 1;
     if (*start == '[') {
         start++;
