@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using Dazzle.DB;
 using Dazzle.Model;
 
@@ -94,10 +93,7 @@ namespace Dazzle.Launcher
                     Tracer.Launch.Trace("Store has no ICA file for {0}", id);
                     return LaunchResult.AppRemoved;
                 }
-                string icaPath = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), ".ica");
-                File.WriteAllText(icaPath, icaFile);
-                string arguments = ProgramStarter.Quote(icaPath) + (string.IsNullOrEmpty(appCommandLine) ? "" : " " + appCommandLine);
-                return ProgramStarter.Start(Config.IcaEngine, arguments);
+                return ProgramStarter.StartWithFile(Config.IcaEngine, ".ica", icaFile, appCommandLine);
             }
         }
 

@@ -36,6 +36,25 @@ namespace Dazzle.Launcher
         }
 
         /// <summary>
+        /// Saves content into a new temporary file with the extension and starts the program with
+        /// that file, then the app's command line.
+        /// </summary>
+        internal static LaunchResult StartWithFile(string program, string extension, string content, string appCommandLine)
+        {
+            string path = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), extension);
+            File.WriteAllText(path, content);
+            return Start(program, Quote(path) + Arguments(appCommandLine));
+        }
+
+        /// <summary>
+        /// The app's command line after a space, or nothing when there is none.
+        /// </summary>
+        internal static string Arguments(string appCommandLine)
+        {
+            return string.IsNullOrEmpty(appCommandLine) ? "" : " " + appCommandLine;
+        }
+
+        /// <summary>
         /// Quotes an argument for a command line.
         /// </summary>
         internal static string Quote(string argument)

@@ -1,4 +1,3 @@
-using System.IO;
 using Dazzle.DB;
 using Dazzle.Model;
 using Dazzle.Streaming;
@@ -38,9 +37,7 @@ namespace Dazzle.Launcher
                     Tracer.Launch.Trace("Package of {0} is not available", internalName);
                     return LaunchResult.Error;
                 }
-                string radPath = Path.ChangeExtension(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), ".rad");
-                File.WriteAllText(radPath, radFile);
-                return ProgramStarter.Start(Config.StreamingClient, ProgramStarter.Quote(radPath) + Arguments(appCommandLine));
+                return ProgramStarter.StartWithFile(Config.StreamingClient, ".rad", radFile, appCommandLine);
             }
         }
 
@@ -55,13 +52,8 @@ namespace Dazzle.Launcher
                 }
                 Tracer.Launch.Trace("Offline package of {0}: {1}", friendlyName, profile);
                 return ProgramStarter.Start(Config.StreamingClient,
-                    "/profile " + ProgramStarter.Quote(profile) + " /app " + ProgramStarter.Quote(initialApp ?? "") + Arguments(appCommandLine));
+                    "/profile " + ProgramStarter.Quote(profile) + " /app " + ProgramStarter.Quote(initialApp ?? "") + ProgramStarter.Arguments(appCommandLine));
             }
-        }
-
-        private static string Arguments(string appCommandLine)
-        {
-            return string.IsNullOrEmpty(appCommandLine) ? "" : " " + appCommandLine;
         }
     }
 }
