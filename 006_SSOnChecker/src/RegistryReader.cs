@@ -51,9 +51,9 @@ namespace SSOnChecker
 
         public T GetValueOrDefault<T>(string key, string valueName, T defaultValue)
         {
-            // key is a full path that starts with the hive name. The cast throws when the stored
-            // value is not a T.
-            return (T)(Registry.GetValue(key, valueName, defaultValue));
+            // key is a full path that starts with the hive name. A key that does not exist gives
+            // null, which becomes defaultValue. The cast throws when the stored value is not a T.
+            return (T)(Registry.GetValue(key, valueName, defaultValue) ?? defaultValue);
         }
 
         public string GetValueOrEmptyString(string key, string valueName)
