@@ -731,7 +731,7 @@ namespace Dazzle.Launcher
                 }
                 else if (results.Contains(LaunchResult.PassthroughClientError))
                 {
-                    CustomMessageBox.MessageBoxProvider.ShowTopMost(string.Format(CommonResource.LaunchCurrentDesktop, optResource.FriendlyName), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    CustomMessageBox.MessageBoxProvider.ShowTopMost(string.Format(CommonResource.LaunchCurrentDesktop, optResource != null ? optResource.FriendlyName : obrotroId), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
                 else if (results.Contains(LaunchResult.SessionLimitExceeded))
                 {
@@ -741,7 +741,7 @@ namespace Dazzle.Launcher
                 {
                     if (Config.AskToRemoveResourcesOnLaunch)
                     {
-                        if (CustomMessageBox.MessageBoxProvider.Show(string.Format(CommonResource.LaunchFailedAppUnavailableRemove, optResource.FriendlyName), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
+                        if (CustomMessageBox.MessageBoxProvider.Show(string.Format(CommonResource.LaunchFailedAppUnavailableRemove, optResource != null ? optResource.FriendlyName : obrotroId), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                         {
                             // Tells the caller the user agreed to remove the unavailable resource.
                             return LaunchStatus.FailedRemoveResource;
@@ -749,7 +749,7 @@ namespace Dazzle.Launcher
                     }
                     else
                     {
-                        CustomMessageBox.MessageBoxProvider.Show(string.Format(CommonResource.LaunchFailedAppUnavailable, optResource.FriendlyName), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        CustomMessageBox.MessageBoxProvider.Show(string.Format(CommonResource.LaunchFailedAppUnavailable, optResource != null ? optResource.FriendlyName : obrotroId), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     }
                 }
                 else
