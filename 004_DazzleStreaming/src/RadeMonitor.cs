@@ -138,13 +138,15 @@ namespace Dazzle.Streaming {
                         HttpWebRequest request = (HttpWebRequest) WebRequest.Create(profilePath);
                         Utils.UpdateUserAgent(request, false);
                         HttpWebResponse resp = (HttpWebResponse) request.GetResponse();
+                        try {
+                            if (resp.StatusCode != HttpStatusCode.OK) {
+                                throw new Exception("GetVersion: HTTP error: " + resp.StatusCode);
+                            }
 
-                        if (resp.StatusCode != HttpStatusCode.OK) {
-                            throw new Exception("GetVersion: HTTP error: " + resp.StatusCode);
+                            doc.Load(resp.GetResponseStream());
+                        } finally {
+                            resp.Close();
                         }
-
-                        doc.Load(resp.GetResponseStream());
-                        resp.Close();
                     } else {
                         doc.Load(profilePath);
                     }
