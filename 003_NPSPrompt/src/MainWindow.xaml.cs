@@ -220,7 +220,8 @@ namespace NPSPrompt
             ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
             // Win32_OperatingSystem normally returns one instance. If there were several, the
             // fields would hold the values of the last one.
-            foreach (ManagementObject operatingSystem in searcher1.Get())
+            ManagementObjectCollection operatingSystems = searcher1.Get();
+            foreach (ManagementObject operatingSystem in operatingSystems)
             {
                 OSName = operatingSystem["Caption"].ToString();
                 BuildNumber = operatingSystem["BuildNumber"].ToString();
@@ -229,7 +230,10 @@ namespace NPSPrompt
                 FreePhysicalMemory = operatingSystem["FreePhysicalMemory"].ToString();
                 OSType = operatingSystem["OSType"].ToString();
                 SizeStoredInPagingFiles = operatingSystem["SizeStoredInPagingFiles"].ToString();
+                operatingSystem.Dispose();
             }
+            operatingSystems.Dispose();
+            searcher1.Dispose();
 
             ReturnValue = Registry.GetValue(@"HKEY_CURRENT_USER\NPS", "CurrentVersion", null); // !! Update the registry value if the Current Version changes.
             // When no CurrentVersion value exists, 0 is stored, and ReceiverVersion stays null for
