@@ -7,7 +7,7 @@
  * (10/8, 172.16/12, 192.168/16) address is NetworkLocationLAN, any other address
  * NetworkLocationOutside; a URL or host that can't be resolved gives false. No VPN is here:
  * ConnectivityCheck starts none and returns AR_STATUS_SUCCESS, so this machine's connection is used
- * as it is. The values are those of the enums in 002_DazzleLauncher/src/LaunchResult.cs.
+ * as it is. The values are those of the enums in DazzleLauncher/src/LaunchResult.cs.
  */
 #include <netdb.h>
 #include <netinet/in.h>
