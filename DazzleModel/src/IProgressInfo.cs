@@ -1,114 +1,32 @@
-using System.Xml;
-using System.Windows.Threading;
+using System.ComponentModel;
 
 namespace Dazzle.Model
 {
-    public static class ProgressErrorTypeExtensions
-    {
-
-        /// <summary>
-        /// Every value except None counts as an error, so new enum members are errors by default.
-        /// </summary>
-        public static bool IsError(this ProgressErrorType type)
-        {
-            switch (type)
-            {
-                case ProgressErrorType.None:
-                    return false;
-                default:
-                    return true;
-            }
-        }
-    }
-
-
     /// <summary>
-    /// This lets client bindings be resilient regardless of whether or not
-    /// we are actually in an install or not.
-    /// 
-    /// It's a bit of a hack but the alternative is to explicitly check progress != null
-    /// everywhere.
+    /// Progress and error state for one job, bindable through PropertyChanged.
     /// </summary>
-    public class NullProgressInfo : ObservableBase, IProgressInfo, IDbDump
+    public interface IProgressInfo : INotifyPropertyChanged, IDbDump
     {
-        /// <summary>
-        /// The private constructor makes this the only instance; compare by reference or use
-        /// Singleton.
-        /// </summary>
-        static readonly IProgressInfo Instance = new NullProgressInfo();
-
-        private NullProgressInfo()
-        {
-        }
-
-        public static IProgressInfo Singleton
-        {
-            get
-            {
-                return Instance;
-            }
-        }
-
-        public JobType Job
-        {
-            get
-            {
-                return JobType.None;
-            }
-        }
-
-        public double Percentage
-        {
-            get
-            {
-                return 0;
-            }
-        }
-
-        public bool InProgress
-        {
-            get
-            {
-                return false;
-            }
-        }
-
-        public ProgressErrorType ErrorType
-        {
-            get
-            {
-                return ProgressErrorType.None;
-            }
-        }
+        void CancelAllErrors();
 
         /// <summary>
-        /// No-ops: there is never an error or job to cancel or retry.
+        /// Clears errors in the status only, unlike CancelAllErrors.
         /// </summary>
-        public void CancelAllErrors()
-        {
-        }
+        void CancelAllErrorsStatusOnly();
 
-        public void CancelAllErrorsStatusOnly()
-        {
-        }
+        void Retry();
 
-        public void Retry()
-        {
-        }
+        void Cancel();
 
-        public void Cancel()
-        {
-        }
+        JobType Job { get; }
 
         /// <summary>
-        /// Writes an element named after the type with its own attributes and no children.
+        /// Completion amount of the current job.
         /// </summary>
-        public override void DbDumpChild(XmlElement parent, string options)
-        {
-            XmlElement e = Utils.AppendChild(
-                parent, typeof(NullProgressInfo).Name);
-            DbDumpSelf(e, options);
-            //no children to descend
-        }
+        double Percentage { get; }
+
+        bool InProgress { get; }
+
+        ProgressErrorType ErrorType { get; }
     }
 }
