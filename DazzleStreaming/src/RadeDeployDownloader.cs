@@ -313,11 +313,11 @@ namespace Dazzle.Streaming
             }
             using (Tracer.Rade.Block(TraceKind.Verbose, "OnResourceStatusChange r={0} r.State={1}", r, Enum.GetName(typeof(SubscriptionState), r.State)))
             {
-                IProgressInfo i0 = r.Progress;
-                RadeProgress progress = i0 as RadeProgress;
+                IProgressInfo resourceProgress = r.Progress;
+                RadeProgress progress = resourceProgress as RadeProgress;
                 // Resources whose progress belongs to another downloader are left alone. A null,
                 // NullProgressInfo or DummyProgressInfo progress means no job exists yet.
-                if (progress == null && i0 != null && !(i0 is NullProgressInfo) && !(i0 is DummyProgressInfo))
+                if (progress == null && resourceProgress != null && !(resourceProgress is NullProgressInfo) && !(resourceProgress is DummyProgressInfo))
                 {
                     Tracer.Rade.Trace(TraceKind.Verbose, "Non rade progress - ignore");
                     return;
@@ -601,7 +601,6 @@ namespace Dazzle.Streaming
         /// <param name="resource">The resource the progress object for the job belongs to</param>
         private RadeProgress AddJob(IResource resource, JobType type, bool isForeground)
         {
-            string srid = resource.RID;
             Tracer.Rade.Trace("AddJob rid={0} type={1}", resource.RID, type);
             // The job is listed before deployment starts, so UpdateJobs sees it. A None type only
             // registers progress.

@@ -356,7 +356,7 @@ namespace Dazzle.Streaming
 					}
 				}
 				Tracer.Rade.Trace("DeployStatus for job {0} returned Not found === ERROR", Rid);
-				Log.Write(EventLogEntryType.Warning, CommonResource.LogMsgRadeVanish, Resource.FriendlyName, Rid); ;
+				Log.Write(EventLogEntryType.Warning, CommonResource.LogMsgRadeVanish, Resource.FriendlyName, Rid);
 				ErrorType = ProgressErrorType.DiskErrorUnknown;
 				return;
 			}
