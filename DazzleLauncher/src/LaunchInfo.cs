@@ -80,8 +80,7 @@ namespace Dazzle.Launcher
                 int dataSize = 5;
                 byte[] data = new byte[5];
                 RegQueryValueEx(hKey, "UNCEnabled", IntPtr.Zero, out valueType, data, ref dataSize);
-                // REG_DWORD
-                if (valueType == 4)
+                if (valueType == (int)RegistryValueKind.DWord)
                 {
                     // Little-endian assembly of the DWORD. For example, bytes 01 00 00 00 give 1,
                     // which means enabled. Any non-zero value counts as enabled.
@@ -147,7 +146,7 @@ namespace Dazzle.Launcher
             char originalDrive = '0';
             string drive = DriveLetter.ToString() + ":";
             // Only remote (network) drives can be client drive mappings
-            if (GetDriveType(drive) != 4)
+            if (GetDriveType(drive) != (int)DriveType.Network)
             {
                 return originalDrive;
             }
@@ -461,10 +460,10 @@ namespace Dazzle.Launcher
         /// gives UTF-16. The default is UTF-8. An unknown charset name makes Encoding.GetEncoding
         /// throw.
         /// </summary>
-        private static Encoding GetEncodingFromContentType(string _strToParse)
+        private static Encoding GetEncodingFromContentType(string contentType)
         {
             Encoding encoding = Encoding.UTF8;
-            foreach (string part in _strToParse.Split(';'))
+            foreach (string part in contentType.Split(';'))
             {
                 string[] pair = part.Split('=');
                 if (pair.Length == 2 && pair[0].Trim().ToLower() == "charset")
@@ -932,7 +931,7 @@ namespace Dazzle.Launcher
             internal override LaunchResult DoLaunch(IProvider store, IGlobalState state, string obrotroId, string appCommandLine, IResource optResource, string strJasonLaunchParam, bool vprefer=false)
             {
                 // The short overload passes a null reconnect action.
-                return DoLaunch(store, state, obrotroId, appCommandLine, (ReconnectAction)null, optResource, strJasonLaunchParam, vprefer);
+                return DoLaunch(store, state, obrotroId, appCommandLine, null, optResource, strJasonLaunchParam, vprefer);
             }
 
             internal override LaunchResult DoLaunch(IProvider store, IGlobalState state, string obrotroId, string appCommandLine, Program.ReconnectAction icaReconnectAction, IResource optResource, string strJasonLaunchParam, bool vprefer=false)
@@ -1021,11 +1020,10 @@ namespace Dazzle.Launcher
 
                         if (response.Status == HttpStatusCode.OK)
                         {
-                            string respons = response.ContentType.ToString();
                             headers = response.GetAllHeaders();
                             Tracer.Launch.Trace(TraceKind.Dump, "All headers :  {0}",headers );
 
-                            Encoding encoding = GetEncodingFromContentType(respons);
+                            Encoding encoding = GetEncodingFromContentType(response.ContentType);
                             // The response body is the replacement URL, decoded with the charset
                             // from its Content-Type.
                             url = new StreamReader(new MemoryStream(response.Content), encoding).ReadToEnd();
