@@ -88,13 +88,13 @@ namespace SSOnChecker
         {
             // The install test's name also serves as the prerequisite key for the provider and
             // running checks, so it is held in one variable to keep them in step.
-            var nameIncludingFilters = Strings.Test_InstalledWithSSOn;
+            var installTestName = Strings.Test_InstalledWithSSOn;
             var coreSuites = TestSuitesList(new SSOnTestSuite(Strings.Suite_SSOnInstall,
-                        new SSOnTestCase(nameIncludingFilters, CheckSSOnInstalled, TimeSpan.FromMilliseconds(100)),
+                        new SSOnTestCase(installTestName, CheckSSOnInstalled, TimeSpan.FromMilliseconds(100)),
                         new SSOnTestCase(Strings.Test_LogonCredentialCapture, CheckCredentialCapture, TimeSpan.FromMilliseconds(100)),
-                        new SSOnTestCase(Strings.Test_NetworkProviderRegistration, nameIncludingFilters,
+                        new SSOnTestCase(Strings.Test_NetworkProviderRegistration, installTestName,
                                          CheckPnSSOnRegistered, TimeSpan.FromMilliseconds(100)),
-                        new SSOnTestCase(Strings.Test_SSOnRunning, nameIncludingFilters, CheckIsSSOnRunning, TimeSpan.FromMilliseconds(100))),
+                        new SSOnTestCase(Strings.Test_SSOnRunning, installTestName, CheckIsSSOnRunning, TimeSpan.FromMilliseconds(100))),
                         new SSOnTestSuite(Strings.Suite_Policy,
                             new SSOnTestCase(Strings.Test_GroupPolicy, CheckSSOnGPO, TimeSpan.FromMilliseconds(100))));
 
@@ -141,8 +141,8 @@ namespace SSOnChecker
                 foreach (var test in suite.Tests)
                 {
                     var testInfo = new TestInfo();
-                    testInfo.Name = (test.Name);
-                    testInfo.Suite = (suite.Name);
+                    testInfo.Name = test.Name;
+                    testInfo.Suite = suite.Name;
                     // The result is truncated. With one store there are six 100 ms tests and one
                     // 1000 ms test, 1600 ms in total, so each 100 ms test gets 6 (from 6.25) and
                     // the 1000 ms test gets 62 (from 62.5). That sums to 98.
