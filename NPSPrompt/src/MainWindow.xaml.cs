@@ -52,7 +52,7 @@ namespace NPSPrompt
             Thread.Sleep(10000);
             // Every close request is cancelled, so the handlers below end the prompt through
             // Application.Shutdown.
-            this.Closing += Window4_Closing;
+            this.Closing += MainWindow_Closing;
             this.title.Text = NPSPrompt.NPSResources.Resource.NPSMainWindowTitle;
             this.UpperThanks.Text = NPSPrompt.NPSResources.Resource.NoThanks;
         }
@@ -64,7 +64,7 @@ namespace NPSPrompt
             SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_SYSMENU);
         }
 
-        private void Window4_Closing(object sender, CancelEventArgs e)
+        private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = true;
         }
@@ -139,7 +139,6 @@ namespace NPSPrompt
                 body.AppendLine();
                 body.AppendLine();
                 body.AppendLine();
-                body.ToString();
 
                 // EscapeUriString percent-encodes the spaces and line breaks in the subject and
                 // body so the mailto URI stays valid.
@@ -204,9 +203,9 @@ namespace NPSPrompt
 
             // One of the branches above has already created or opened the NPS key, so it exists
             // here.
-            RegistryKey reg3 = Registry.CurrentUser.OpenSubKey("NPS", true);
-            reg3.SetValue("NPS_SessionCounter", sessionCounter);                     // Update with the correct Session Counter value
-            reg3.Close();
+            RegistryKey npsKey = Registry.CurrentUser.OpenSubKey("NPS", true);
+            npsKey.SetValue("NPS_SessionCounter", sessionCounter);                     // Update with the correct Session Counter value
+            npsKey.Close();
         }
 
         public void GetSystemInformation()
@@ -217,10 +216,10 @@ namespace NPSPrompt
             Version = System.Environment.Version.ToString();
             Machinename = System.Environment.MachineName.ToString();
             Is64BitOperatingSystem = System.Environment.Is64BitOperatingSystem;
-            ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
             // Win32_OperatingSystem normally returns one instance. If there were several, the
             // fields would hold the values of the last one.
-            ManagementObjectCollection operatingSystems = searcher1.Get();
+            ManagementObjectCollection operatingSystems = searcher.Get();
             foreach (ManagementObject operatingSystem in operatingSystems)
             {
                 OSName = operatingSystem["Caption"].ToString();
@@ -233,7 +232,7 @@ namespace NPSPrompt
                 operatingSystem.Dispose();
             }
             operatingSystems.Dispose();
-            searcher1.Dispose();
+            searcher.Dispose();
 
             ReturnValue = Registry.GetValue(@"HKEY_CURRENT_USER\NPS", "CurrentVersion", null); // !! Update the registry value if the Current Version changes.
             // When no CurrentVersion value exists, 0 is stored, and ReceiverVersion stays null for
